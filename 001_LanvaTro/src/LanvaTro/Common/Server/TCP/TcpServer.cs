@@ -1,0 +1,305 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
+
+namespace LanvaTro.Common.Server.TCP
+{
+    public class TcpServer<THandler> where THandler: ITcpWork, new()
+    {
+        protected readonly ILogger _logger;
+
+        private TcpListener _tcpListener;
+        private Thread _listenThread;
+        private readonly int _port;
+        private readonly IPAddress _ip;
+
+        
+
+        private readonly AutoResetEvent _tcpClientConnected = new AutoResetEvent(false);
+        private bool _stopping;
+        private CancellationTokenSource _tokenSource;
+        private readonly object _lock = new object();
+        private DateTime _lastReceivedMessage = DateTime.Now;
+        private object lockObj = new object();
+
+        public DateTime LastReceivedMessage
+        {
+            get => _lastReceivedMessage;
+            private set
+            {
+                lock (_lock)
+                {
+                    _lastReceivedMessage = value;
+                }
+            }
+        }
+
+
+        #region Constructors
+
+        public TcpServer(int pPort) : this(IPAddress.Any, pPort)
+        {
+        }
+
+        public TcpServer(IPAddress pIpAddress, int pPort)
+        {
+            _port = pPort;
+            _ip = pIpAddress;
+        }
+
+        #endregion Constructors
+
+
+        #region Methods
+
+        private void SetupListener()
+        {
+            if (_tcpListener != null)
+            {
+                _tcpListener.Stop();
+                _tcpListener = null;
+            }
+
+            _tokenSource = new CancellationTokenSource();
+            _tcpListener = new TcpListener(_ip, _port);
+            _logger.LogInformation($"OS: {Environment.OSVersion.Platform}, Version: {Environment.OSVersion.Version}");
+
+            try
+            {
+                if (Environment.OSVersion.Version.Major >= 6)
+                {
+                    _logger.LogInformation("TCP OPTION: AllowNatTransversal = true");
+                    _tcpListener.AllowNatTraversal(true);
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("Failed to set one or more TCP Options", ex);
+            }
+        }
+
+        private void ListenForClients()
+        {
+            lock (lockObj)
+            {
+                try
+                {
+                    _tcpClientConnected.Reset();
+                    _tcpListener.Start();
+
+                    while (true)
+                    {
+                        try
+                        {
+                            _tokenSource.Token.ThrowIfCancellationRequested();
+                            _logger.LogInformation("Beginning listening for connections on port " + _port);
+                            _tcpListener.BeginAcceptSocket(AcceptSocket, _tcpListener);
+                            while (_tcpClientConnected.WaitOne(500) == false)
+                                _tokenSource.Token.ThrowIfCancellationRequested();
+
+                            LastReceivedMessage = DateTime.Now;
+                        }
+                        catch (OperationCanceledException)
+                        {
+                            _logger.LogInformation("Stopped listening");
+                            break;
+                        }
+                        catch (ThreadAbortException)
+                        {
+                            throw;
+                        }
+                        catch (Exception ex)
+                        {
+                            _logger.LogError("Caught Exception while listening for connections.", ex);
+                        }
+                    }
+                }
+                catch (ThreadAbortException)
+                {
+                    return;
+                }
+                catch (Exception ex)
+                {
+                    if(_stopping == false)
+                        _logger.LogError("Failed to listen for connections.", ex);
+                    return;
+                }
+                finally
+                {
+                    _tcpListener?.Stop();
+                }
+            }
+        }
+
+        private void AcceptSocket(IAsyncResult pAr)
+        {
+            Socket client;
+
+            if (_tokenSource?.IsCancellationRequested ?? true)
+                return;
+
+            try
+            {
+                _logger.LogInformation("Connection requested, Instantiating [" + typeof(THandler)?.ToString() + "] to handle the request");
+                var l = (TcpListener)pAr.AsyncState;
+
+                client = l.EndAcceptSocket(pAr);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("Failed to accept connection for socket", ex);
+                return;
+            }
+            finally
+            {
+                _tcpClientConnected.Set();
+            }
+
+            if (client == null)
+            {
+                _logger.LogError("Client socket was null");
+                return;
+            }
+
+            ThreadPool.GetMaxThreads(out var workerThreadsMax, out var completionPortThreadsMax);
+            ThreadPool.GetAvailableThreads(out var workerThreadsAvailable, out var completionPortThreadsAvailable);
+
+            _logger.LogInformation($"Current system thread info; WorkerThreads: {workerThreadsAvailable}/{workerThreadsMax}, CompletionPortThreads: {completionPortThreadsAvailable}/{completionPortThreadsMax}");
+
+            try
+            {
+                _logger.LogInformation("Creating " + typeof(THandler).ToString());
+                var h = new THandler();
+                var re = new ManualResetEvent(false);
+                var ts = new CancellationTokenSource();
+                var sw = new Stopwatch();
+
+                sw.Start();
+                Task.Run(() =>
+                {
+                    try
+                    {
+                        while (re.WaitOne(1000) == false)
+                        {
+                            if (sw.ElapsedMilliseconds >= 60000)
+                            {
+                                ts.Cancel();
+                                client.Shutdown(SocketShutdown.Both);
+                                client.Close();
+                                break;
+                            }
+                            _tokenSource.Token.ThrowIfCancellationRequested();
+
+                        }
+                    }
+                    catch (Exception)
+                    { }
+                    finally
+                    {
+                        sw.Stop();
+                    }
+                }, ts.Token);
+
+                try
+                {
+                    h.Execute(client, ts.Token);
+                }
+                finally
+                {
+                    if (ts.IsCancellationRequested)
+                    {
+                        _logger.LogError("Processing took longer than 60 seconds, cleaning up");
+                    }
+                    re.Set();
+                }
+                _logger.LogInformation($"{h.GetType().ToString()} has completed processing in {sw.Elapsed.ToString()}");
+            }
+            catch (System.Reflection.TargetInvocationException tex)
+            {
+                _logger.LogError("TargetInvocationException caught", tex.InnerException);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("Failed to process data for the socket connection", ex);
+            }
+            finally
+            {
+                try
+                {
+                    client.Shutdown(SocketShutdown.Both);
+                    client.Close();
+                }
+                catch (Exception)
+                { }
+            }
+        }
+
+        public void StartServer()
+        {
+            if (_tokenSource != null)
+            {
+                _logger.LogError("Service is running, please stop before starting");
+                return;
+            }
+
+            _stopping = false;
+            SetupListener();
+            _listenThread = new Thread(ListenForClients);
+            _listenThread.Start();
+            LastReceivedMessage = DateTime.Now;
+            _logger.LogInformation("Started TcpListener on: " + _ip?.ToString() + ":" + _port);
+        }
+
+        public void StopServer()
+        {
+            if (_tokenSource == null)
+            {
+                _logger.LogError("Listener is not running");
+                return;
+            }
+
+            _stopping = true;
+            _tokenSource.Cancel();
+            if (_tcpListener != null)
+                _tcpListener.Stop();
+
+            if (_listenThread != null)
+            {
+                _listenThread.Abort();
+                _listenThread = null;
+            }
+
+            lock(lockObj)
+            {
+                _tokenSource = null;
+            }
+
+            _logger.LogInformation("Stopped TcpListener on: " + _ip?.ToString() + ":" + _port);
+        }
+
+        public void RestartServer()
+        {
+            StopServer();
+            _logger.LogInformation($"TcpListener on [{_ip}:{_port}] is now stopped, waiting for resources to clear.");
+            Thread.Sleep(10000);
+
+            StartServer();
+            _logger.LogInformation("Successfully Restarted TcpListener on: " + _ip?.ToString() + ":" + _port);
+        }
+
+        public void PauseServer()
+        {
+            StopServer();
+        }
+
+        public void ResumeServer()
+        {
+            StartServer();
+        }
+        #endregion Methods
+    }
+}

@@ -1,0 +1,28 @@
+/*
+ * Keeps one BusyModel per context key and creates it on the first indexer lookup. BusyHelper
+ * instances attach to these models and detach from them.
+ */
+using System.Collections.Concurrent;
+
+namespace LanvaTro.Common.XamarinForms.Models
+{
+    public class BusyManager
+    {
+        private ConcurrentDictionary<string, BusyModel> _models = new ConcurrentDictionary<string, BusyModel>();
+
+        public BusyModel this[string key]
+        {
+            get
+            {
+                // Keys are never removed, so a model lasts as long as the manager.
+                if (_models.ContainsKey(key))
+                {
+                    return _models[key];
+                }
+                var value = new BusyModel();
+                _models[key] = value;
+                return value;
+            }
+        }
+    }
+}

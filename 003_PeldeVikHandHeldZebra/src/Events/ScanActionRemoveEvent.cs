@@ -1,0 +1,16 @@
+using LanvaTro.Common.Infrastructure;
+using PeldeVik.HandHeld.Zebra.Helpers;
+using PeldeVik.HandHeld.Zebra.Models;
+
+namespace PeldeVik.HandHeld.Zebra.Events
+{
+    public class ScanActionRemoveEvent
+    {
+        public ScanActionRemoveEvent(ScanAction scanAction)
+        {
+            ScanAction = scanAction;
+        }
+
+        public ScanAction ScanAction { get; private set; }
+    }
+}

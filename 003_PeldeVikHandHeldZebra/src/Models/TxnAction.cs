@@ -1,0 +1,12 @@
+namespace PeldeVik.HandHeld.Zebra.Models {
+
+    public enum TxnAction {
+        UndoMove,
+        UnDump,
+        AdjustAmount,
+        UnShip,
+        UnReceive,
+        UnReceiveBin
+    }
+
+}

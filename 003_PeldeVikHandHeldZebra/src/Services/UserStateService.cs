@@ -1,0 +1,64 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using LanvaTro.Common;
+using LanvaTro.Common.XamarinForms.Services;
+using PeldeVik.HandHeld.Zebra.ViewModels;
+using SharedLib.LanvaTro.Common.XamarinForms;
+using Xamarin.Forms;
+
+namespace PeldeVik.HandHeld.Zebra.Services
+{
+    public partial class UserStateService : IUserStateService
+    {
+        private readonly IApplication _application;
+        private readonly ISecurityService _securityService;
+
+        public event EventHandler<EventArgs> OnUserStateChanged;
+
+        public DateTime LastActive { get; set; }
+
+        public UserStateService(IApplication application, ISecurityService securityService)
+        {
+            _application = application;
+            _securityService = securityService;
+
+        }
+
+        public async Task CheckWhenActive()
+        {
+#if !DEBUG
+            if (_application.AllowNavigateBack)
+            {
+                if (DateTime.Now.Subtract(LastActive).TotalMinutes > _applicationState.LockScreenAfterMinutes) 
+                {
+                    await LockScreenIfOpenedLongAgo();
+                }
+            }
+#endif
+        }
+
+        public async Task LockScreenIfOpenedLongAgo()
+        {
+            // Need NavigationService to initiate from Active Window which is located
+            // within the host application
+            var _navigation = DependencyService.Resolve<INavigationService>(LanvaTro.Common.XamarinForms.Services.DependencyFetchTarget.GlobalInstance);
+#if !DEBUG
+            if (_application.AllowNavigateBack)
+            {
+                if (DateTime.Now.Subtract(LastActive).TotalMinutes > _applicationState.LockScreenAfterMinutes) 
+                {
+                    // app was opened long time ago, lock it
+                    Debug.WriteLine("Locking screen : App was opened long time ago");
+                    _lockScreenIfOpenedLongAgo = false;
+                    DependencyService.Resolve<IBarcodeReaderService>()?.RaiseScannerSoftTrigger(false);
+                    await _navigation.PushModalAsync<LockScreenViewModel>();
+                    return;
+                }
+            }
+            _lockScreenIfOpenedLongAgo = true;
+#endif
+        }
+    }
+}

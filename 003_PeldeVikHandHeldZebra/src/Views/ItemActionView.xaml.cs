@@ -1,0 +1,13 @@
+using Xamarin.Forms.Xaml;
+
+namespace PeldeVik.HandHeld.Zebra.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ItemActionView : Xamarin.Forms.ContentPage
+    {
+        public ItemActionView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace PeldeVik.HandHeld.Zebra.Droid {
+    public partial class Resource {
+        public partial class Style
+        {
+            static Style()
+            {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+    
+            private Style()
+            {
+            }
+        }
+    }
+}
