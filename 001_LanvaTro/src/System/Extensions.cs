@@ -163,6 +163,14 @@ namespace System
         {
             return inobj is null;
         }
+        public static bool IsNullOrEmpty<T>(this T inobj)
+        {
+            return inobj is string s ? s.Length == 0 : inobj is IEnumerable e ? !e.Cast<object>().Any() : inobj is null;
+        }
+        public static bool IsNotNullOrEmpty<T>(this T inobj)
+        {
+            return !inobj.IsNullOrEmpty();
+        }
         public static string StripIllegalXMLChars(this string inStr)
         {
             Regex rx = new Regex("#x((10?|[2-F])FFF[EF]|FDD[0-9A-F]|[19][0-9A-F]|7F|8[0-46-9A-F]|0?[1-8BCEF])", RegexOptions.IgnoreCase);

@@ -30,6 +30,10 @@ namespace LanvaTro.Common.Metrics
             _sw.Start();
         }
 
+        public SystemMetrics(string methodName, ILogger logger) : this(null, methodName, logger)
+        {
+        }
+
         public SystemMetrics(string pToken, string pText, Action<String> logAction)
         {
             Log = new MetricLogger(pToken, logAction);

@@ -12,8 +12,8 @@ namespace LanvaTro.Common.Models
 
         public List<SerializableKeyValuePair<TKey, TValue>> KeyValuePairs
         {
-            get => GetProperty(() => new List<SerializableKeyValuePair<TKey, TValue>>());
-            set => SetProperty(value);
+            get => get(() => new List<SerializableKeyValuePair<TKey, TValue>>());
+            set => set(value);
         }
 
         public TValue this[TKey key]
@@ -210,14 +210,14 @@ namespace LanvaTro.Common.Models
 
         public TKey Key
         {
-            get => GetProperty();
-            set => SetProperty(value);
+            get => get();
+            set => set(value);
         }
 
         public TValue Value
         {
-            get => GetProperty();
-            set => SetProperty(value);
+            get => get();
+            set => set(value);
         }
     }
 }

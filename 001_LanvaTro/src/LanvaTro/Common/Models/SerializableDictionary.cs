@@ -10,5 +10,10 @@ namespace LanvaTro.Common.Models
         {
             return KeyValuePairs.Select(x => new KeyValuePair<TKey, TValue>(x.Key, x.Value)).GetEnumerator();
         }
+
+        public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex)
+        {
+            this.ToList().CopyTo(array, arrayIndex);
+        }
     }
 }

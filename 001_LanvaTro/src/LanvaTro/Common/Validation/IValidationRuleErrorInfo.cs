@@ -1,0 +1,7 @@
+namespace LanvaTro.Common.Validation
+{
+    public interface IValidationRuleErrorInfo
+    {
+        void NotifyRuleChanged(PropertyValidationRule rule);
+    }
+}

@@ -1,0 +1,7 @@
+namespace System.Threading.Tasks
+{
+    public interface ITaskErrorHandler
+    {
+        void HandleError(Exception ex);
+    }
+}
