@@ -163,6 +163,33 @@ namespace System
         {
             return inobj is null;
         }
+        public static bool ValidateJSON(this string inStr)
+        {
+            try
+            {
+                var trimmed = inStr?.Trim() ?? "";
+                if (!(trimmed.StartsWith("{") || trimmed.StartsWith("["))) return false;
+                Newtonsoft.Json.Linq.JToken.Parse(trimmed);
+                return true;
+            }
+            catch (Newtonsoft.Json.JsonReaderException)
+            {
+                return false;
+            }
+        }
+        public static bool TryParse(this string inStr, Type type, out object value)
+        {
+            try
+            {
+                value = type.IsEnum ? Enum.Parse(type, inStr) : System.ComponentModel.TypeDescriptor.GetConverter(type).ConvertFromInvariantString(inStr);
+                return true;
+            }
+            catch (Exception)
+            {
+                value = null;
+                return false;
+            }
+        }
         public static bool IsNullOrEmpty<T>(this T inobj)
         {
             return inobj is string s ? s.Length == 0 : inobj is IEnumerable e ? !e.Cast<object>().Any() : inobj is null;

@@ -274,7 +274,8 @@ namespace LanvaTro.Common.XamarinForms.Controls
 		public static readonly BindableProperty TitleProperty = BindableProperty.CreateAttached(
 			nameof(TitleProperty),
 			typeof(string),
-			typeof(InputWrapper));
+			typeof(InputWrapper),
+			null);
 
 		/// <summary>
 		/// Changing this runs ValidateOnChanged, which does the subscription; the value may name
@@ -284,6 +285,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
 			nameof(ValidationProperty),
 			typeof(string),
 			typeof(InputWrapper),
+			null,
 			propertyChanged: ValidateOnChanged);
 
 		#endregion

@@ -186,14 +186,4 @@ namespace LanvaTro.Common.XamarinForms.Controls
 
         #endregion Property Changed Callbacks
     }
-
-    /// <summary>
-    /// Selects which input paths NumericEntryTypeChanged enables.
-    /// </summary>
-    public enum NumericEntryMode
-    {
-        Both,
-        Keyboard,
-        Buttons
-    }
 }

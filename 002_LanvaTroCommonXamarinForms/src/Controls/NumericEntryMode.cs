@@ -1,7 +1,6 @@
 /*
  * Choices for how a numeric entry takes input: buttons, keyboard or both.
  */
-using LanvaTro.Common.XamarinForms.Helpers;
 using Xamarin.Forms;
 
 namespace LanvaTro.Common.XamarinForms.Controls

@@ -13,6 +13,7 @@ using LanvaTro.Common.XamarinForms.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Color = System.Drawing.Color;
+using BusyManagerItem = LanvaTro.Common.XamarinForms.Models.BusyModel;
 
 namespace LanvaTro.Common.XamarinForms.Controls
 {

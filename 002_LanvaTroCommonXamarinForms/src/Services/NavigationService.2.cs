@@ -6,7 +6,7 @@ using Xamarin.Forms;
 
 namespace LanvaTro.Common.XamarinForms.Services
 {
-    public class NavigationService : INavigationService
+    public partial class NavigationService : INavigationService
     {
         protected Page MainPage { get; set; }
 

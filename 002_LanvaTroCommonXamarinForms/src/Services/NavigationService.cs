@@ -15,7 +15,7 @@ using Xamarin.Forms.Internals;
 
 namespace LanvaTro.Common.XamarinForms.Services
 {
-    public class NavigationService : INavigationService
+    public partial class NavigationService : INavigationService
     {
         private readonly IViewLocator _viewLocator;
         /// <summary>

@@ -430,6 +430,14 @@ namespace LanvaTro.Common.ChangeTracking {
             }
         }
 
+        protected dynamic Get(Func<dynamic> defaultFunc = null, [CallerMemberName] string propertyName = null) => get(defaultFunc, propertyName);
+
+        protected T Get<T>(Func<T> defaultFunc = null, [CallerMemberName] string propertyName = null) => (T)get(defaultFunc == null ? null : new Func<dynamic>(() => defaultFunc()), propertyName);
+
+        protected PropertyChangedBase Set(dynamic value, [CallerMemberName] string propertyName = null) => set(value, propertyName);
+
+        protected PropertyChangedBase Set<T>(T value, Expression<Func<T>> selectorExpression) => set(value, ((MemberExpression)selectorExpression.Body).Member.Name);
+
         /// <summary>
         /// Invoke PropertyChanged event using compiler supplied name or name from a lambda expression
         /// </summary>
