@@ -37,7 +37,7 @@ namespace LanvaTro.Common.ChangeTracking {
         #region Constructor
 
         public PropertyChangedBase() {
-            _handle = new SafeFileHandle(IntPtr.Zero, true);
+            _handle = new SafeFileHandle(IntPtr.Zero, false);
             _changedProperties = new Stack<string>();
             _propertyState = new Dictionary<string, PropertyValueState>();
             _otherObjectSubscriptions = new ConcurrentBag<string>();

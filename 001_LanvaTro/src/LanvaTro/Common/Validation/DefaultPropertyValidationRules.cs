@@ -54,7 +54,7 @@ namespace LanvaTro.Common.Validation
 		{
 		}
 
-		private SafeHandle _handle = new SafeFileHandle(IntPtr.Zero, true);
+		private SafeHandle _handle = new SafeFileHandle(IntPtr.Zero, false);
 		public PropertyValidationRule(PropertyValidationBinding[] bindings, Func<string> errorText, Func<bool> validationRule)
 		{
 			Bindings = bindings;

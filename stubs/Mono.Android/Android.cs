@@ -1,0 +1,94 @@
+// Stand-in for the Android types (Mono.Android) that the app calls: called members only.
+using System;
+using System.Collections.Generic;
+
+namespace Android.Content
+{
+    public class Context
+    {
+        public virtual void StartActivity(Intent intent) => Console.WriteLine("StartActivity: " + intent.Action + " " + string.Join(",", intent.Categories));
+    }
+
+    public class Intent
+    {
+        public const string ActionMain = "android.intent.action.MAIN";
+        public const string CategoryHome = "android.intent.category.HOME";
+
+        public Intent(string action) { Action = action; }
+
+        public string Action { get; }
+        public List<string> Categories { get; } = new List<string>();
+
+        public Intent AddCategory(string category) { Categories.Add(category); return this; }
+    }
+}
+
+namespace Android.Content.PM
+{
+    [Flags]
+    public enum ConfigChanges
+    {
+        Orientation = 0x80, ScreenLayout = 0x100, UiMode = 0x200, ScreenSize = 0x400, SmallestScreenSize = 0x800
+    }
+
+    public enum Permission { Denied = -1, Granted = 0 }
+}
+
+namespace Android.Runtime
+{
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public sealed class GeneratedEnumAttribute : Attribute { }
+
+    public static class ResourceIdManager
+    {
+        public static void UpdateIdValues() { }
+    }
+}
+
+namespace Android.OS
+{
+    public class Bundle { }
+
+    public static class Process
+    {
+        public static int MyPid() => System.Diagnostics.Process.GetCurrentProcess().Id;
+    }
+}
+
+namespace Android.App
+{
+    using Android.Content;
+    using Android.OS;
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ActivityAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public string Icon { get; set; }
+        public string Theme { get; set; }
+        public bool MainLauncher { get; set; }
+        public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
+    }
+
+    public class Activity : Context
+    {
+        public bool IsFinishing { get; private set; }
+
+        protected virtual void OnCreate(Bundle savedInstanceState) => Application.Context = this;
+
+        public virtual void OnBackPressed() => Finish();
+
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
+
+        public void Finish()
+        {
+            IsFinishing = true;
+            Console.WriteLine("Activity finished");
+        }
+    }
+
+    public static class Application
+    {
+        public static Context Context { get; internal set; }
+    }
+}
