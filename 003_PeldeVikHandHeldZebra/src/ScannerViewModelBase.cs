@@ -1,3 +1,4 @@
+using LanvaTro.Common.XamarinForms;
 using LanvaTro.Common.ChangeTracking;
 using LanvaTro.Common.ErrorHandling;
 using LanvaTro.Common.I18N;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using LanvaTro.Common.CommHub.Client.Models;
-using LanvaTro.Common.Security;
 using LanvaTro.Common.Web;
 using PeldeVik.HandHeld.Zebra.Models;
 using PeldeVik.HandHeld.Zebra.Services;

@@ -6,6 +6,9 @@ namespace Android.Content
 {
     public class Context
     {
+        public virtual string PackageName => GetType().Assembly.GetName().Name;
+        public virtual Android.Content.PM.PackageManager PackageManager { get; } = new Android.Content.PM.PackageManager();
+
         public virtual void StartActivity(Intent intent) => Console.WriteLine("StartActivity: " + intent.Action + " " + string.Join(",", intent.Categories));
     }
 
@@ -32,6 +35,30 @@ namespace Android.Content.PM
     }
 
     public enum Permission { Denied = -1, Granted = 0 }
+
+    public class PackageInfo
+    {
+        public string PackageName { get; set; }
+        public string VersionName { get; set; }
+        public int VersionCode { get; set; }
+        public long LongVersionCode { get; set; }
+    }
+
+    /// <summary>Reports the installed package as the version of the running app's entry assembly.</summary>
+    public class PackageManager
+    {
+        public PackageInfo GetPackageInfo(string packageName, int flags)
+        {
+            var version = (System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version) ?? new Version(1, 0);
+            return new PackageInfo
+            {
+                PackageName = packageName,
+                VersionName = $"{version.Major}.{version.Minor}.{Math.Max(version.Build, 0)}",
+                VersionCode = Math.Max(version.Revision, 0),
+                LongVersionCode = Math.Max(version.Revision, 0)
+            };
+        }
+    }
 }
 
 namespace Android.Runtime
@@ -48,6 +75,16 @@ namespace Android.Runtime
 namespace Android.OS
 {
     public class Bundle { }
+
+    public enum BuildVersionCodes { P = 28, Q = 29, R = 30 }
+
+    public static class Build
+    {
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.R;
+        }
+    }
 
     public static class Process
     {

@@ -1,5 +1,3 @@
-using LanvaTro.Common.Infrastructure;
-using PeldeVik.HandHeld.Zebra.Helpers;
 using PeldeVik.HandHeld.Zebra.Models;
 
 namespace PeldeVik.HandHeld.Zebra.Events

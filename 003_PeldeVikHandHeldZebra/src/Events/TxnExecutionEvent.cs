@@ -1,4 +1,3 @@
-using LanvaTro.Common.Infrastructure;
 using LanvaTro.Common.Models;
 using PeldeVik.HandHeld.Zebra.Models;
 using System.Threading;

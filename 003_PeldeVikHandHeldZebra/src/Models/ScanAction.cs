@@ -1,7 +1,6 @@
 using LanvaTro.Common.ErrorHandling;
 using LanvaTro.Common.Events;
 using LanvaTro.Common.I18N;
-using LanvaTro.Common.Json;
 using LanvaTro.Common.Models;
 using LanvaTro.Common.XamarinForms.Services;
 using PeldeVik.HandHeld.Zebra.Events;

@@ -1,9 +1,4 @@
-using LanvaTro.Common.Attributes;
-using LanvaTro.Common.Infrastructure;
 using LanvaTro.Common.Models;
-using LanvaTro.Common.XamarinForms.Helpers;
-using LanvaTro.Common.XamarinForms.ViewModels;
-using PeldeVik.HandHeld.Zebra.Helpers;
 using PeldeVik.HandHeld.Zebra.Services;
 using Newtonsoft.Json;
 using System;

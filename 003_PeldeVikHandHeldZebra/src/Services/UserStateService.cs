@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using LanvaTro.Common;
 using LanvaTro.Common.XamarinForms.Services;
 using PeldeVik.HandHeld.Zebra.ViewModels;
-using SharedLib.LanvaTro.Common.XamarinForms;
 using Xamarin.Forms;
 
 namespace PeldeVik.HandHeld.Zebra.Services

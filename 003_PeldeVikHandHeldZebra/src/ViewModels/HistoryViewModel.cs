@@ -2,14 +2,11 @@ using LanvaTro.Common;
 using LanvaTro.Common.ChangeTracking;
 using LanvaTro.Common.ErrorHandling;
 using LanvaTro.Common.Events;
-using LanvaTro.Common.Extensions;
 using LanvaTro.Common.I18N;
 using LanvaTro.Common.Models;
-using LanvaTro.Common.XamarinForms.Services.Mediation;
 using PeldeVik.HandHeld.Zebra.Events;
 using PeldeVik.HandHeld.Zebra.Models;
 using PeldeVik.HandHeld.Zebra.Services;
-using PeldeVik.HandHeld.Zebra.Services.Printer;
 using PeldeVik.HandHeld.Zebra.Views;
 using PeldeVik.HandHeld.Zebra.Views.Popups;
 using PeldeVik.WebServices;
@@ -24,7 +21,7 @@ using Xamarin.Forms;
 
 namespace PeldeVik.HandHeld.Zebra.ViewModels
 {
-    class HistoryViewModel : LanvaTro.Common.XamarinForms.Models.ViewModelBase, IHandleEvent<TxnExecutionEvent>, IHandleEvent<ScanActionRemoveEvent>
+    class HistoryViewModel : LanvaTro.Common.XamarinForms.ViewModelBase, IHandleEvent<TxnExecutionEvent>, IHandleEvent<ScanActionRemoveEvent>
     {
         private readonly LanvaTro.Common.XamarinForms.Services.IMobileDialogService _dialogService;
         private readonly IExecutionBroker _execBroker;

@@ -8,7 +8,6 @@ using LanvaTro.Common.Models;
 using LanvaTro.Common.XamarinForms.Models;
 using LanvaTro.Common.XamarinForms.Services;
 using PeldeVik.HandHeld.Zebra.Events;
-using PeldeVik.HandHeld.Zebra.Interfaces;
 using PeldeVik.HandHeld.Zebra.Models;
 using PeldeVik.HandHeld.Zebra.Services;
 using PeldeVik.WebServices;

@@ -1,10 +1,9 @@
+using LanvaTro.Common.XamarinForms;
 using LanvaTro.Common.Collections;
 using LanvaTro.Common.ErrorHandling;
 using LanvaTro.Common.Events;
-using LanvaTro.Common.Json;
 using LanvaTro.Common.I18N;
 using LanvaTro.Common.Models;
-using LanvaTro.Common.Reflection;
 using LanvaTro.Common.Validation;
 using LanvaTro.Common.XamarinForms.Models;
 using LanvaTro.Common.XamarinForms.Services;
@@ -19,7 +18,6 @@ using Xamarin.Forms;
 
 using System.Security.Claims;
 using System.IdentityModel.Tokens.Jwt;
-using LanvaTro.Common.Events.Events;
 using System.Threading.Tasks;
 
 namespace PeldeVik.HandHeld.Zebra.ViewModels

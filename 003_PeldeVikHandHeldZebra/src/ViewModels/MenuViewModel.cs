@@ -1,5 +1,5 @@
+using LanvaTro.Common.XamarinForms;
 using LanvaTro.Common.Collections;
-using LanvaTro.Common.Device;
 using LanvaTro.Common.ErrorHandling;
 using LanvaTro.Common.Events;
 using LanvaTro.Common.I18N;

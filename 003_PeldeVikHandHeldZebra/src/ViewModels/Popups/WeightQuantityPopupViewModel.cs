@@ -1,3 +1,4 @@
+using LanvaTro.Common.XamarinForms;
 using LanvaTro.Common.I18N;
 using LanvaTro.Common.XamarinForms.Models;
 using System.Threading;
