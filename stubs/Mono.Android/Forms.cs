@@ -1,9 +1,23 @@
-// Stand-in for the Xamarin.Forms Android platform (Xamarin.Forms.Platform.Android): Forms.Init and
-// the activity that loads the Forms application, without a renderer.
+// Stand-in for the Xamarin.Forms Android platform (Xamarin.Forms.Platform.Android): Forms.Init,
+// the exported renderers, and the activity that loads the Forms application and shows its pages
+// without drawing them.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Widget;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms
+{
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
+    }
+}
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -16,16 +30,66 @@ namespace Xamarin.Forms.Platform.Android
             Device.PlatformServices = new AndroidPlatformServices();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<Xamarin.Forms.Internals.ISystemResourcesProvider, AndroidSystemResources>();
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             IsInitialized = true;
         }
     }
 
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
+        {
+            OldElement = oldElement;
+            NewElement = newElement;
+        }
+
+        public TElement OldElement { get; }
+        public TElement NewElement { get; }
+    }
+
+    public interface IVisualElementRenderer : IRegisterable
+    {
+        VisualElement Element { get; }
+        void SetElement(VisualElement element);
+    }
+
+    /// <summary>The native control of an Entry: an EditText made when the first element is set.</summary>
+    public class EntryRenderer : IVisualElementRenderer
+    {
+        private readonly Context _context;
+
+        public EntryRenderer(Context context) { _context = context; }
+
+        public EditText Control { get; private set; }
+        public Entry Element { get; private set; }
+        VisualElement IVisualElementRenderer.Element => Element;
+
+        public void SetElement(VisualElement element)
+        {
+            var oldElement = Element;
+            Element = (Entry)element;
+            if (Control == null)
+                Control = new EditText(_context);
+            OnElementChanged(new ElementChangedEventArgs<Entry>(oldElement, Element));
+        }
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<Entry> e) { }
+    }
+
     public class FormsAppCompatActivity : Activity
     {
+        private readonly Dictionary<Element, IVisualElementRenderer> _renderers = new Dictionary<Element, IVisualElementRenderer>();
+
         public static int TabLayoutResource { get; set; }
         public static int ToolbarResource { get; set; }
 
         public Application Application { get; private set; }
+
+        /// <summary>The page on top: the last modal page, else the top of the main page's navigation stack.</summary>
+        public Page CurrentPage { get; private set; }
+
+        /// <summary>Raised each time the main page or a navigation stack changes, with the page now shown.</summary>
+        public event Action<Page> PageShown;
 
         protected override void OnCreate(Bundle savedInstanceState) => base.OnCreate(savedInstanceState);
 
@@ -33,13 +97,55 @@ namespace Xamarin.Forms.Platform.Android
         {
             Application = application;
             Application.Current = application;
+            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) ShowCurrentPage(); };
+            application.ModalPushed += (s, e) => ShowCurrentPage();
+            application.ModalPopped += (s, e) => ShowCurrentPage();
+            ShowCurrentPage();
         }
+
+        public IVisualElementRenderer GetRenderer(Element element) => _renderers.TryGetValue(element, out var renderer) ? renderer : null;
 
         /// <summary>Gives the back button to the Forms page first, as the platform does; when no page takes it, the activity finishes.</summary>
         public override void OnBackPressed()
         {
             if (!(Application?.MainPage?.SendBackButtonPressed() ?? false))
                 base.OnBackPressed();
+        }
+
+        private void ShowCurrentPage()
+        {
+            var main = Application.MainPage;
+            if (main is NavigationPage navigation && !_renderers.ContainsKey(navigation))
+            {
+                _renderers[navigation] = null;
+                navigation.Pushed += (s, e) => ShowCurrentPage();
+                navigation.Popped += (s, e) => ShowCurrentPage();
+                navigation.PoppedToRoot += (s, e) => ShowCurrentPage();
+            }
+            var page = main?.Navigation.ModalStack.LastOrDefault() ?? main?.Navigation.NavigationStack.LastOrDefault() ?? main;
+            if (page is NavigationPage modalNavigation)
+                page = modalNavigation.CurrentPage;
+            if (page == null || page == CurrentPage)
+                return;
+            CurrentPage = page;
+            AttachRenderers(page);
+            PageShown?.Invoke(page);
+        }
+
+        /// <summary>Sets up the exported renderer of each element of the page once, as the platform does when it is shown.</summary>
+        private void AttachRenderers(Element element)
+        {
+            if (element is VisualElement visual && !_renderers.ContainsKey(element))
+            {
+                var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, this);
+                if (renderer != null)
+                {
+                    _renderers[element] = renderer;
+                    renderer.SetElement(visual);
+                }
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                AttachRenderers(child);
         }
     }
 }

@@ -19,7 +19,7 @@ using PeldeVik.HandHeld.Zebra.ViewModels;
 
 namespace PeldeVik.HandHeld.Zebra.Services
 {
-    public class UserStateService : IUserStateService, IHandleEvent<ScanActionSuccessEvent>, IHandleEvent<ScanActionRemoveEvent>
+    public partial class UserStateService : IUserStateService, IHandleEvent<ScanActionSuccessEvent>, IHandleEvent<ScanActionRemoveEvent>
     {
         IList<string> _activePermissions = new List<string>();
         readonly IMobileDialogService _dialogService;

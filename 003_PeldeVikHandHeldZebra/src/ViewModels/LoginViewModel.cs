@@ -15,6 +15,7 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 using System.Security.Claims;
 using System.IdentityModel.Tokens.Jwt;
