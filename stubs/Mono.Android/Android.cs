@@ -6,6 +6,9 @@ namespace Android.Content
 {
     public class Context
     {
+        public const string PrintService = "print";
+
+        public virtual object GetSystemService(string name) => name == PrintService ? new Android.Print.PrintManager() : null;
         public virtual string PackageName => GetType().Assembly.GetName().Name;
         public virtual Android.Content.PM.PackageManager PackageManager { get; } = new Android.Content.PM.PackageManager();
 

@@ -38,6 +38,40 @@ namespace Android.Text
 namespace Android.Print
 {
     public class PrintAttributes { }
+
+    /// <summary>Writes a print job's document into the destination stream.</summary>
+    public abstract class PrintDocumentAdapter
+    {
+        public abstract void OnWrite(System.IO.Stream destination);
+    }
+
+    public class PrintJob
+    {
+        public PrintJob(string name, string filePath) { Name = name; FilePath = filePath; }
+        public string Name { get; }
+        public string FilePath { get; }
+    }
+
+    /// <summary>
+    /// The host's print system: each job's document goes, named by the job, into the print folder
+    /// (ANDROID_PRINT, else the folder prints under the app's data folder).
+    /// </summary>
+    public class PrintManager
+    {
+        public static string Folder => Environment.GetEnvironmentVariable("ANDROID_PRINT") ?? System.IO.Path.Combine(
+            Environment.GetEnvironmentVariable("ANDROID_DATA") ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PeldeVik"),
+            "prints");
+
+        public PrintJob Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes attributes)
+        {
+            System.IO.Directory.CreateDirectory(Folder);
+            var path = System.IO.Path.Combine(Folder, System.IO.Path.GetFileNameWithoutExtension(printJobName) + ".pdf");
+            using (var destination = System.IO.File.Create(path))
+                documentAdapter.OnWrite(destination);
+            Console.WriteLine("Printed: " + path);
+            return new PrintJob(printJobName, path);
+        }
+    }
 }
 
 namespace Android.Views
