@@ -10,6 +10,7 @@ using PeldeVik.HandHeld.Zebra.Models;
 using PeldeVik.HandHeld.Zebra.Services;
 using Newtonsoft.Json;
 using Xamarin.Forms;
+using LoginPayload = PeldeVik.HandHeld.Zebra.Models.LoginPayload;
 
 namespace PeldeVik.HandHeld.Zebra
 {

@@ -12,7 +12,7 @@ namespace LanvaTro.Common.XamarinForms.Services
 {
     public interface IMobileDialogService
     {
-        Task ShowError(string Message, Exception ex);
+        Task ShowError(string Message, Exception ex = null);
 
         Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons);
         Task DisplayAlert(string title, string message, string cancel);

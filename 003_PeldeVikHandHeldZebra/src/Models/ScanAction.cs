@@ -158,7 +158,7 @@ namespace PeldeVik.HandHeld.Zebra.Models
 
                      Trace.WriteLine($"Calling ProcessTxnAction with TokenSource Cancellation Requested value: {source.Token.IsCancellationRequested}");
 
-                     var macResult = await _execBroker.TryBackgroundExecute(() => _handHeldClient.ProcessTxnActionAsync(new TxnActionContext(opt, thisAction, parameters.ToArray()), source.Token), token:source.Token);
+                     var macResult = await _execBroker.TryBackgroundExecute(() => _handHeldClient.ProcessTxnActionAsync(new TxnActionContext(opt, thisAction, parameters.ToArray()), source.Token), cToken:source.Token);
 
                      if (source.Token.IsCancellationRequested)
                      {

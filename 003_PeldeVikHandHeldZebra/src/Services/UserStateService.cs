@@ -42,7 +42,7 @@ namespace PeldeVik.HandHeld.Zebra.Services
         {
             // Need NavigationService to initiate from Active Window which is located
             // within the host application
-            var _navigation = DependencyService.Resolve<INavigationService>(LanvaTro.Common.XamarinForms.Services.DependencyFetchTarget.GlobalInstance);
+            var _navigation = DependencyService.Resolve<INavigationService>(Xamarin.Forms.DependencyFetchTarget.GlobalInstance);
 #if !DEBUG
             if (_application.AllowNavigateBack)
             {

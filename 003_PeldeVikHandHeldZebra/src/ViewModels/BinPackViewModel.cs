@@ -251,7 +251,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
                 var response = await _execBroker.TryBackgroundExecute<ScanAction>(() =>
                 {
                     return _handHeldClient.ProcessScanActionAsync(scanAction, spinnerContext.Token);
-                }, null, ignoreException: true, cancellationToken: spinnerContext.Token);
+                }, null, allowUserPrompts: false, cToken: spinnerContext.Token);
 
                 if (spinnerContext.Token.IsCancellationRequested)
                 {

@@ -213,14 +213,14 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 
         private async Task ProcessScanAction(ScanAction scanAction)
         {
-            var spinnerContext = await UseWiFiConnectivitySpinner(title: "", text: "");
+            var spinnerContext = await UseWiFiConnectivitySpinner(activityName: "", displayMessage: "");
 
             using (spinnerContext)
             {
                 _userStateService.BumpLastActive();
                 var response = await _execBroker.TryBackgroundExecute(
                     () => _handHeldClient.ProcessScanActionAsync(scanAction, spinnerContext.Token),
-                    cancellationToken: spinnerContext.Token);
+                    cToken: spinnerContext.Token);
 
                 if (spinnerContext.Token.IsCancellationRequested) return;
 

@@ -147,8 +147,8 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
                                                                                                                                         TargetScan,
                                                                                                                                         ItemAction.Unknown),
                                                                                                        spinnerContext.Token),
-                                                                                notifyUserOnException: true,
-                                                                                cancellationToken: spinnerContext.Token);
+                                                                                allowUserPrompts: true,
+                                                                                cToken: spinnerContext.Token);
                 if (spinnerContext.Token.IsCancellationRequested)
                 {
                     return;

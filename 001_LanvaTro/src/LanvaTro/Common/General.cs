@@ -15,6 +15,12 @@ namespace LanvaTro.Common
     public static class AsyncHelper
     {
         private static readonly TaskFactory _myTaskFactory = new TaskFactory(CancellationToken.None, TaskCreationOptions.None, TaskContinuationOptions.None, TaskScheduler.Default);
+
+        /// <summary>Runs the asynchronous work on the thread pool and waits for it, so that a constructor can await it.</summary>
+        public static void RunSync(Func<Task> func)
+        {
+            _myTaskFactory.StartNew(func).Unwrap().GetAwaiter().GetResult();
+        }
     }
 
     public class Helpers
