@@ -116,6 +116,8 @@ namespace Android.App
 
         protected virtual void OnCreate(Bundle savedInstanceState) => Application.Context = this;
 
+        internal void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+
         public virtual void OnBackPressed() => Finish();
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
@@ -125,6 +127,12 @@ namespace Android.App
             IsFinishing = true;
             Console.WriteLine("Activity finished");
         }
+    }
+
+    /// <summary>What the system uses to drive an activity's lifecycle.</summary>
+    public class Instrumentation
+    {
+        public void CallActivityOnCreate(Activity activity, Bundle icicle) => activity.PerformCreate(icicle);
     }
 
     public static class Application

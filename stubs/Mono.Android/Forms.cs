@@ -129,10 +129,14 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             CurrentPage = page;
             AttachRenderers(page);
+            page.DescendantAdded -= Page_DescendantAdded;
+            page.DescendantAdded += Page_DescendantAdded;
             PageShown?.Invoke(page);
         }
 
-        /// <summary>Sets up the exported renderer of each element of the page once, as the platform does when it is shown.</summary>
+        private void Page_DescendantAdded(object sender, ElementEventArgs e) => AttachRenderers(e.Element);
+
+        /// <summary>Sets up the exported renderer of each element of the page once, as the platform does when it is shown or an element is added to it.</summary>
         private void AttachRenderers(Element element)
         {
             if (element is VisualElement visual && !_renderers.ContainsKey(element))

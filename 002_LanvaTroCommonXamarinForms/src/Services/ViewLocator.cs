@@ -8,6 +8,7 @@ using LanvaTro.Common.Events;
 using LanvaTro.Common.XamarinForms.Models;
 using Xamarin.Forms;
 using System.Linq;
+using System.Collections.Generic;
 
 namespace LanvaTro.Common.XamarinForms.Services
 {
@@ -42,12 +43,25 @@ namespace LanvaTro.Common.XamarinForms.Services
             // namespace.
             var pageTypeName = viewModelType.Name.Replace("ViewModel", "View");
 
-            var pageType = AppDomain.CurrentDomain.GetAssemblies().SelectMany(s => s.GetTypes()).SingleOrDefault(p => p.Name == pageTypeName);
+            var pageType = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes).SingleOrDefault(p => p.Name == pageTypeName);
             if (pageType == null)
             {
                 throw new ArgumentException($"{pageTypeName} type does not exist");
             }
             return pageType;
+        }
+
+        // An assembly with types that this runtime cannot load (NReco's .NET Framework proxies) still offers the others.
+        private static IEnumerable<Type> LoadableTypes(System.Reflection.Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null);
+            }
         }
     }
 }
