@@ -95,7 +95,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
         #region Accessors
         public string BinScan
         {
-            get { return GetAndSubscribeTo<string>(() => BinScan); }
+            get { return Get<string>(); }
             set { Set(value, () => BinScan); }
         }
 

@@ -30,7 +30,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
         }
         public string Server
         {
-            get { return GetAndSubscribeTo(() => Server); }
+            get { return Get<string>(); }
             set { Set(value, () => Server); }
         }
 
