@@ -52,7 +52,8 @@ namespace Android.Content.PM
     {
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
-            var version = (System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version) ?? new Version(1, 0);
+            var package = Array.Find(AppDomain.CurrentDomain.GetAssemblies(), a => a.GetName().Name == packageName) ?? System.Reflection.Assembly.GetEntryAssembly();
+            var version = package?.GetName().Version ?? new Version(1, 0);
             return new PackageInfo
             {
                 PackageName = packageName,

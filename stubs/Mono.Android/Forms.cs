@@ -1,6 +1,6 @@
 // Stand-in for the Xamarin.Forms Android platform (Xamarin.Forms.Platform.Android): Forms.Init,
 // the exported renderers, and the activity that loads the Forms application and shows its pages
-// without drawing them.
+// and dialogs without drawing them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,8 +76,32 @@ namespace Xamarin.Forms.Platform.Android
         protected virtual void OnElementChanged(ElementChangedEventArgs<Entry> e) { }
     }
 
+    /// <summary>A dialog that the app shows (an alert or an action sheet), answered with one of its buttons.</summary>
+    public class Dialog
+    {
+        private readonly Action<string> _answer;
+
+        internal Dialog(string title, string message, IEnumerable<string> buttons, Action<string> answer)
+        {
+            Title = title;
+            Message = message;
+            Buttons = buttons.Where(b => b != null).ToList();
+            _answer = answer;
+        }
+
+        public string Title { get; }
+        public string Message { get; }
+        public IReadOnlyList<string> Buttons { get; }
+
+        internal void Answer(string button) => _answer(button);
+
+        public override string ToString() => $"{Title}: {Message} [{string.Join(" | ", Buttons)}]";
+    }
+
     public class FormsAppCompatActivity : Activity
     {
+        private static readonly System.Reflection.PropertyInfo _isPlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled",
+            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
         private readonly Dictionary<Element, IVisualElementRenderer> _renderers = new Dictionary<Element, IVisualElementRenderer>();
 
         public static int TabLayoutResource { get; set; }
@@ -100,7 +124,27 @@ namespace Xamarin.Forms.Platform.Android
             application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) ShowCurrentPage(); };
             application.ModalPushed += (s, e) => ShowCurrentPage();
             application.ModalPopped += (s, e) => ShowCurrentPage();
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
+                ShowDialog(new Dialog(args.Title, args.Message, new[] { args.Accept, args.Cancel }, b => args.SetResult(b != null && b == args.Accept))));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) =>
+                ShowDialog(new Dialog(args.Title, null, args.Buttons.Concat(new[] { args.Destruction, args.Cancel }), args.SetResult)));
             ShowCurrentPage();
+        }
+
+        /// <summary>The dialog shown and not yet answered, if any.</summary>
+        public Dialog CurrentDialog { get; private set; }
+
+        /// <summary>Raised when the app shows a dialog.</summary>
+        public event Action<Dialog> DialogShown;
+
+        /// <summary>Answers the shown dialog with one of its buttons, as a tap on it does.</summary>
+        public void AnswerDialog(string button)
+        {
+            var dialog = CurrentDialog ?? throw new InvalidOperationException("No dialog is shown");
+            var chosen = dialog.Buttons.FirstOrDefault(b => string.Equals(b, button, StringComparison.OrdinalIgnoreCase))
+                ?? throw new ArgumentException($"The dialog has no button {button}");
+            CurrentDialog = null;
+            dialog.Answer(chosen);
         }
 
         public IVisualElementRenderer GetRenderer(Element element) => _renderers.TryGetValue(element, out var renderer) ? renderer : null;
@@ -127,11 +171,20 @@ namespace Xamarin.Forms.Platform.Android
                 page = modalNavigation.CurrentPage;
             if (page == null || page == CurrentPage)
                 return;
+            // The platform is attached to the main page and the shown page: their dialogs go out now.
+            foreach (var shown in new[] { main, page })
+                _isPlatformEnabled.SetValue(shown, true);
             CurrentPage = page;
             AttachRenderers(page);
             page.DescendantAdded -= Page_DescendantAdded;
             page.DescendantAdded += Page_DescendantAdded;
             PageShown?.Invoke(page);
+        }
+
+        private void ShowDialog(Dialog dialog)
+        {
+            CurrentDialog = dialog;
+            DialogShown?.Invoke(dialog);
         }
 
         private void Page_DescendantAdded(object sender, ElementEventArgs e) => AttachRenderers(e.Element);
