@@ -22,6 +22,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
         public NumericEntry()
         {
             InitializeComponent();
+            uxEntry.Completed += (sender, e) => Completed?.Invoke(this, e);
 
             uxEntry.TextChanged += (sender, e) =>
             {
@@ -39,6 +40,9 @@ namespace LanvaTro.Common.XamarinForms.Controls
                 }
             };
         }
+
+        /// <summary>Raised when the user finishes typing in the entry (the keyboard's done key).</summary>
+        public event EventHandler Completed;
 
         public float CornerRadius { get { return (float)GetValue(CornerRadiusProperty); } set { SetValue(CornerRadiusProperty, value); } }
         public double IncrementPrecision { get { return (double)GetValue(IncrementPrecisionProperty); } set { SetValue(IncrementPrecisionProperty, value); } }

@@ -105,7 +105,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 
         public ScanAction LastAction
         {
-            get { return GetAndSubscribeTo<ScanAction>(() => LastAction); }
+            get { return Get<ScanAction>(); }
             private set { Set(value, () => LastAction); }
         }
 
@@ -117,19 +117,19 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 
         public string TargetScan
         {
-            get { return GetAndSubscribeTo<string>(() => TargetScan); }
+            get { return Get<string>(); }
             set { Set(value, () => TargetScan); }
         }
 
         protected ScanAction CurrentActionScan
         {
-            get { return GetAndSubscribeTo<ScanAction>(() => CurrentActionScan); }
+            get { return Get<ScanAction>(); }
             private set { Set(value, () => CurrentActionScan); }
         }
 
         public decimal PctFull
         {
-            get { return GetAndSubscribeTo<decimal>(() => PctFull); }
+            get { return Get<decimal>(); }
             set { Set(value, () => PctFull); }
         }
 

@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Android.Launcher;
+using Android.OS;
+using Microsoft.AspNetCore.Builder;
+using PeldeVik.HandHeld.Zebra.Droid;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PeldeVik.Tests
+{
+    /// <summary>The app started by the launcher on a fresh data folder, against the server stand-in on a free port, as a tester drives it.</summary>
+    internal sealed class HandHeld : IAsyncDisposable
+    {
+        public WebApplication Server { get; private set; }
+        public MainActivity Activity { get; private set; }
+        public int Port { get; private set; }
+
+        public static async Task<HandHeld> StartAsync(bool zebra = false, bool serverUp = true)
+        {
+            Environment.SetEnvironmentVariable("ANDROID_DATA", Directory.CreateTempSubdirectory("peldevik").FullName);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var device = new HandHeld { Port = ((IPEndPoint)listener.LocalEndpoint).Port };
+            listener.Stop();
+            if (serverUp)
+            {
+                device.Server = PeldeVik.WebServices.StandIn.Server.Build(device.Port, Path.Combine(AppContext.BaseDirectory, "data.json"));
+                await device.Server.StartAsync();
+            }
+            Preferences.Set("ServerName", "localhost:" + device.Port);
+            device.Activity = await Launcher.StartAsync(zebra, _ => { });
+            return device;
+        }
+
+        public Page Page => Activity.CurrentPage;
+
+        /// <summary>Waits on the main thread until the probe gives a value.</summary>
+        public async Task<T> Until<T>(Func<T> probe, string what) where T : class
+        {
+            for (var turn = 0; turn < 300; turn++)
+            {
+                T found = null;
+                await Looper.MainLooper.Run(() => found = probe());
+                if (found != null)
+                    return found;
+                await Task.Delay(50);
+            }
+            throw new TimeoutException("Waited for " + what);
+        }
+
+        public Task<TPage> UntilPage<TPage>() where TPage : Page => Until(() => Page as TPage, typeof(TPage).Name);
+
+        public Task<Xamarin.Forms.Platform.Android.Dialog> UntilDialog() => Until(() => Activity.CurrentDialog, "a dialog");
+
+        public Task Run(Action<Page> action) => Looper.MainLooper.Run(() => action(Page));
+
+        public Task Type(string field, string text) => Run(page => Launcher.FindEntry(page, field).Text = text);
+
+        public Task Tap(string text) => Run(page => Launcher.Tap(page, text));
+
+        public async Task<Xamarin.Forms.Platform.Android.Dialog> Answer(string button)
+        {
+            var dialog = await UntilDialog();
+            await Looper.MainLooper.Run(() => Activity.AnswerDialog(button));
+            return dialog;
+        }
+
+        /// <summary>Types the user's name and password on the Login page and taps Login.</summary>
+        public async Task Login(string username, string password)
+        {
+            await UntilPage<PeldeVik.HandHeld.Zebra.Views.LoginView>();
+            await Type("Username", username);
+            await Type("Password", password);
+            await Tap("Login");
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            if (Server != null)
+                await Server.DisposeAsync();
+        }
+    }
+}
