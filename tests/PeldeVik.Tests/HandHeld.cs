@@ -80,8 +80,10 @@ namespace PeldeVik.Tests
             await Tap("Login");
         }
 
+        /// <summary>The device shuts down: its scanner is released and the server stops.</summary>
         public async ValueTask DisposeAsync()
         {
+            DependencyService.Get<PeldeVik.HandHeld.Zebra.Services.IScannerService>()?.StopBarcodeScanner();
             if (Server != null)
                 await Server.DisposeAsync();
         }
