@@ -30,6 +30,9 @@ namespace PeldeVik.WebServices.StandIn
     public class Company : IdName
     {
         public List<IdName> SoShipStations { get; set; } = new List<IdName>();
+        public bool PrintLabelsFromHandheld { get; set; }
+        public string SsccPrefix { get; set; }
+        public long LastSsccSerial { get; set; }
     }
 
     public class UserRecord
@@ -46,6 +49,11 @@ namespace PeldeVik.WebServices.StandIn
         public Dictionary<string, int> InactiveLogoutMinutes { get; set; } = new Dictionary<string, int>();
         public List<Company> Companies { get; set; } = new List<Company>();
         public List<UserRecord> Users { get; set; } = new List<UserRecord>();
+        public List<Location> Locations { get; set; } = new List<Location>();
+        public List<Product> Products { get; set; } = new List<Product>();
+        public List<Tag> Tags { get; set; } = new List<Tag>();
+        public List<SalesOrder> SalesOrders { get; set; } = new List<SalesOrder>();
+        public List<TransferOrder> TransferOrders { get; set; } = new List<TransferOrder>();
     }
 
     public class LoginPayload
@@ -99,14 +107,16 @@ namespace PeldeVik.WebServices.StandIn
             Company UserCompany(HttpContext context, string companyId) =>
                 CurrentUser(context).Companies.Contains(companyId, StringComparer.OrdinalIgnoreCase) ? data.Companies.FirstOrDefault(c => string.Equals(c.Id, companyId, StringComparison.OrdinalIgnoreCase)) : null;
 
-            handHeld.AddEndpointFilter(async (context, next) =>
-            {
-                var user = Authorize(context.HttpContext.Request, signingKey);
-                if (user == null)
-                    return Results.Text("Not signed in", statusCode: 401);
-                context.HttpContext.Items["user"] = user;
-                return await next(context);
-            });
+            var reporting = root.MapGroup("/api/Reporting");
+            foreach (var group in new[] { handHeld, reporting })
+                group.AddEndpointFilter(async (context, next) =>
+                {
+                    var user = Authorize(context.HttpContext.Request, signingKey);
+                    if (user == null)
+                        return Results.Text("Not signed in", statusCode: 401);
+                    context.HttpContext.Items["user"] = user;
+                    return await next(context);
+                });
 
             handHeld.MapGet("/UserCompanyList", (HttpContext context) =>
                 Results.Json(data.Companies.Where(c => CurrentUser(context).Companies.Contains(c.Id, StringComparer.OrdinalIgnoreCase)).Select(c => new IdName { Id = c.Id, Name = c.Name })));
@@ -120,6 +130,47 @@ namespace PeldeVik.WebServices.StandIn
 
             handHeld.MapGet("/Permissions", (HttpContext context, string companyId) =>
                 UserCompany(context, companyId) == null ? Results.Text("Unknown company " + companyId, statusCode: 404) : Results.Json(CurrentUser(context).Permissions));
+
+            handHeld.MapGet("/TargetDetail", (HttpContext context, string companyId, string targetId) =>
+            {
+                lock (data)
+                    return UserCompany(context, companyId) == null ? Results.Text("Unknown company " + companyId, statusCode: 404)
+                        : ScanRules.Detail(data, companyId, targetId) is List<object> details ? Results.Json(details)
+                        : Results.Text($"Unknown target {targetId}", statusCode: 404);
+            });
+
+            handHeld.MapPost("/ProcessScanAction", (HttpContext context, ScanAction action) =>
+            {
+                lock (data)
+                    return UserCompany(context, action.CompanyId) == null ? Results.Text("Unknown company " + action.CompanyId, statusCode: 404)
+                        : Results.Json(ScanRules.Process(data, CurrentUser(context), action));
+            });
+
+            handHeld.MapPost("/ProcessTxnAction", (HttpContext context, TxnActionContext txn) =>
+            {
+                lock (data)
+                    return UserCompany(context, txn.ScanAction?.CompanyId) == null ? Results.Text("Unknown company " + txn.ScanAction?.CompanyId, statusCode: 404)
+                        : Results.Json(ScanRules.Undo(data, txn));
+            });
+
+            reporting.MapGet("/SSCCShipmentLabel", (HttpContext context, string hybridTagId, string companyId) =>
+            {
+                lock (data)
+                {
+                    var company = UserCompany(context, companyId);
+                    var tag = data.Tags.FirstOrDefault(t => t.Company == company?.Id && t.HybridTagId != null && string.Equals(t.HybridTagId, hybridTagId, StringComparison.OrdinalIgnoreCase));
+                    if (tag == null)
+                        return Results.Text($"Error: no shipment for hybrid tag {hybridTagId}", statusCode: 404);
+                    var order = data.SalesOrders.First(o => o.Lines.Any(l => l.Id == tag.SalesOrderLine));
+                    var line = order.Lines.First(l => l.Id == tag.SalesOrderLine);
+                    return Results.File(ScanRules.LabelPdf(new[]
+                    {
+                        company.Name, "SSCC (00) " + ScanRules.Sscc(company, tag), "Ship to: " + order.ReceiverName,
+                        $"Order: {order.Id} line {line.LineNumber}", $"Tag: {tag.Id}", $"Product: {tag.Product}",
+                        "Qty: " + tag.Quantity.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                    }), "application/pdf", tag.HybridTagId + "_SSCCShipmentLabel.pdf");
+                }
+            });
 
             return app;
         }

@@ -71,7 +71,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 					return;
 				}
 
-				TargetDetail = result.DisplayErrorToUser(this).Content.ToList();
+				TargetDetail = result.DisplayErrorToUser(this).Content?.ToList();
 			}
 		}
 

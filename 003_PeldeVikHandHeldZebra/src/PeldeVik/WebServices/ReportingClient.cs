@@ -37,7 +37,10 @@ namespace PeldeVik.WebServices
         public async Task<FileResponse> DownloadSSCCShipmentLabelAsync(Guid hybridTagId, Guid companyId, CancellationToken cancellationToken = default)
         {
             var client = await CreateHttpClientAsync(cancellationToken);
-            var response = await client.GetAsync($"{BaseUrl.TrimEnd('/')}/api/Reporting/SSCCShipmentLabel?hybridTagId={hybridTagId}&companyId={companyId}", cancellationToken);
+            var request = await CreateHttpRequestMessageAsync(cancellationToken);
+            request.Method = HttpMethod.Get;
+            request.RequestUri = new Uri($"{BaseUrl.TrimEnd('/')}/api/Reporting/SSCCShipmentLabel?hybridTagId={hybridTagId}&companyId={companyId}");
+            var response = await client.SendAsync(request, cancellationToken);
             if (!response.IsSuccessStatusCode)
             {
                 var responseText = await response.Content.ReadAsStringAsync();
