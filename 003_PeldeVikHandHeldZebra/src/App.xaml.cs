@@ -62,8 +62,9 @@ namespace PeldeVik.HandHeld.Zebra
         {
         }
 
-        protected override void OnResume ()
+        protected override async void OnResume ()
         {
+            await DependencyService.Resolve<IUserStateService>().CheckWhenActive();
         }
 
         private void App_PageAppearing(object sender, Page e)

@@ -2,6 +2,7 @@
 // MainActivity on the main looper, calls its OnCreate, prints the page shown each time the main
 // page or a navigation stack changes, and passes the device's input read from stdin, one a line:
 //   back                 the back button (OnBackPressed)
+//   sleep / resume       the app leaves the front / comes back (OnPause / OnResume)
 //   scan <data> [type]   a barcode under the Zebra scanner's trigger (type: an EMDK label type)
 //   type <field>=<text>  types into the entry titled or placeholdered <field> (or the n-th entry)
 //   complete <field>     the keyboard's done key on that entry
@@ -100,6 +101,12 @@ namespace Android.Launcher
                 {
                     case "back":
                         await Looper.MainLooper.Run(activity.OnBackPressed);
+                        break;
+                    case "sleep":
+                        await Looper.MainLooper.Run(() => new Instrumentation().CallActivityOnPause(activity));
+                        break;
+                    case "resume":
+                        await Looper.MainLooper.Run(() => new Instrumentation().CallActivityOnResume(activity));
                         break;
                     case "scan" when words.Length > 1:
                         var type = words.Length > 2 && Enum.TryParse<LabelType>(words[2], true, out var t) ? t : LabelType.CODE128;

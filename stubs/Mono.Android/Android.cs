@@ -117,7 +117,13 @@ namespace Android.App
 
         protected virtual void OnCreate(Bundle savedInstanceState) => Application.Context = this;
 
+        protected virtual void OnResume() { }
+
+        protected virtual void OnPause() { }
+
         internal void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+        internal void PerformResume() => OnResume();
+        internal void PerformPause() => OnPause();
 
         public virtual void OnBackPressed() => Finish();
 
@@ -134,6 +140,8 @@ namespace Android.App
     public class Instrumentation
     {
         public void CallActivityOnCreate(Activity activity, Bundle icicle) => activity.PerformCreate(icicle);
+        public void CallActivityOnResume(Activity activity) => activity.PerformResume();
+        public void CallActivityOnPause(Activity activity) => activity.PerformPause();
     }
 
     public static class Application

@@ -117,6 +117,12 @@ namespace Xamarin.Forms.Platform.Android
 
         protected override void OnCreate(Bundle savedInstanceState) => base.OnCreate(savedInstanceState);
 
+        /// <summary>The activity comes to the front again: the Forms application resumes.</summary>
+        protected override void OnResume() => Application?.SendResume();
+
+        /// <summary>The activity leaves the front: the Forms application sleeps.</summary>
+        protected override void OnPause() => Application?.SendSleep();
+
         public void LoadApplication(Application application)
         {
             Application = application;

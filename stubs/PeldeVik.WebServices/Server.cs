@@ -16,6 +16,7 @@ using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.IdentityModel.Tokens;
 
@@ -85,6 +86,7 @@ namespace PeldeVik.WebServices.StandIn
 
             var builder = WebApplication.CreateBuilder();
             builder.Logging.ClearProviders();
+            builder.Services.AddSingleton(data);
             builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port, o => o.UseHttps(certificate)));
             var app = builder.Build();
             var root = app.MapGroup(PathBase);

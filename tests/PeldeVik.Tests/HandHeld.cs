@@ -40,6 +40,30 @@ namespace PeldeVik.Tests
 
         public Page Page => Activity.CurrentPage;
 
+        /// <summary>The server stand-in's data, as its routes have left it.</summary>
+        public PeldeVik.WebServices.StandIn.Data Data => (PeldeVik.WebServices.StandIn.Data)Server.Services.GetService(typeof(PeldeVik.WebServices.StandIn.Data));
+
+        public PeldeVik.WebServices.StandIn.Tag Tag(string id) => Data.Tags.Single(t => t.Id == id);
+
+        /// <summary>Presses the Zebra trigger on the barcode until the page shows it has heard it.</summary>
+        public Task Scan(string barcode, Func<bool> heard) =>
+            Until(() => Symbol.XamarinEMDK.Barcode.Scanner.Feed(barcode) > 0 && heard() ? barcode : null, "the scan of " + barcode);
+
+        /// <summary>Logs in, chooses the company and station where asked, and waits for the menu.</summary>
+        public async Task LoginToMenu(string username, string password, params string[] choices)
+        {
+            await Login(username, password);
+            foreach (var choice in choices)
+                await Answer(choice);
+            await UntilPage<PeldeVik.HandHeld.Zebra.Views.MenuView>();
+        }
+
+        public async Task<TViewModel> Open<TViewModel>(string option) where TViewModel : class
+        {
+            await Tap(option);
+            return await Until(() => Page.BindingContext as TViewModel, typeof(TViewModel).Name);
+        }
+
         /// <summary>Waits on the main thread until the probe gives a value.</summary>
         public async Task<T> Until<T>(Func<T> probe, string what) where T : class
         {

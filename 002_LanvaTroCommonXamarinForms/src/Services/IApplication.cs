@@ -8,6 +8,7 @@ namespace LanvaTro.Common.XamarinForms.Services
     public interface IApplication
     {
         Page MainPage { get; set; }
+        bool AllowNavigateBack { get; }
     }
     
 }

@@ -9,5 +9,6 @@ namespace PeldeVik.HandHeld.Zebra.Services {
         void StartListenBarcodeScanner(object source, Func<string, Task> onLog, Func<BarcodeRead, Task> onScanCompleted);
         void StopBarcodeScanner();
         void StopListeningBarcodeScanner(object source);
+        void RaiseScannerSoftTrigger(bool raise);
     }
 }

@@ -29,6 +29,7 @@ namespace PeldeVik.HandHeld.Zebra.Services {
         IList<IdNameItem> UsersSOShipStations { get; }
 
         void BumpLastActive();
+        Task CheckWhenActive();
         Task<bool> ChangeCompany();
         Task<bool> ChangeSOShipStation();
 

@@ -47,8 +47,9 @@ namespace PeldeVik.HandHeld.Zebra.Services
 
         public UserStateService(IHandHeldClient handHeldClient, ISetLoginWebApiConfiguration webConfig,
             IExecutionBroker execBroker, IMobileDialogService dialogService, ITranslationService translationService,
-            IEventAggregatorService eventAggregatorService, INavigationService navigationService)
+            IEventAggregatorService eventAggregatorService, INavigationService navigationService, IApplication application)
         {
+            _application = application;
             _navigationService = navigationService;
             _translationService = translationService;
             _dialogService = dialogService;

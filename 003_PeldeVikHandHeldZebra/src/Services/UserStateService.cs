@@ -16,7 +16,10 @@ namespace PeldeVik.HandHeld.Zebra.Services
 
         public event EventHandler<EventArgs> OnUserStateChanged;
 
-        public DateTime LastActive { get; set; }
+        public DateTime LastActive { get => _lastActiveTimestamp.LocalDateTime; set => _lastActiveTimestamp = value; }
+
+        private readonly ApplicationState _applicationState = new ApplicationState();
+        private bool _lockScreenIfOpenedLongAgo = true;
 
         public UserStateService(IApplication application, ISecurityService securityService)
         {
@@ -51,8 +54,8 @@ namespace PeldeVik.HandHeld.Zebra.Services
                     // app was opened long time ago, lock it
                     Debug.WriteLine("Locking screen : App was opened long time ago");
                     _lockScreenIfOpenedLongAgo = false;
-                    DependencyService.Resolve<IBarcodeReaderService>()?.RaiseScannerSoftTrigger(false);
-                    await _navigation.PushModalAsync<LockScreenViewModel>();
+                    DependencyService.Resolve<IScannerService>()?.RaiseScannerSoftTrigger(false);
+                    await _navigation.GetCurrentPage().Navigation.PushModalAsync(new Views.LockScreen(await DependencyService.Resolve<UnlockViewModel>().InitializeAsync()));
                     return;
                 }
             }

@@ -28,5 +28,9 @@ namespace PeldeVik.HandHeld.Zebra.Droid.Services
         public void StopListeningBarcodeScanner(object source)
         {
         }
+
+        public void RaiseScannerSoftTrigger(bool raise)
+        {
+        }
     }
 }

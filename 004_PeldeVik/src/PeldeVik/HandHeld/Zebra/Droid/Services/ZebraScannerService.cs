@@ -45,6 +45,17 @@ namespace PeldeVik.HandHeld.Zebra.Droid.Services
             _listeners.TryRemove(source, out _);
         }
 
+        /// <summary>Raising starts a read as the trigger does; lowering ends the pending read.</summary>
+        public void RaiseScannerSoftTrigger(bool raise)
+        {
+            if (_scanner == null)
+                return;
+            if (raise && !_scanner.IsReadPending)
+                _scanner.Read();
+            else if (!raise && _scanner.IsReadPending)
+                _scanner.CancelRead();
+        }
+
         public void OnOpened(EMDKManager emdkManager)
         {
             _emdkManager = emdkManager;
