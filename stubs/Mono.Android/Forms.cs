@@ -180,8 +180,11 @@ namespace Xamarin.Forms.Platform.Android
             // The platform is attached to the main page and the shown page: their dialogs go out now.
             foreach (var shown in new[] { main, page })
                 _isPlatformEnabled.SetValue(shown, true);
+            // The platform tells the page it leaves and the page it shows, as Android's renderers do.
+            CurrentPage?.SendDisappearing();
             CurrentPage = page;
             AttachRenderers(page);
+            page.SendAppearing();
             page.DescendantAdded -= Page_DescendantAdded;
             page.DescendantAdded += Page_DescendantAdded;
             PageShown?.Invoke(page);

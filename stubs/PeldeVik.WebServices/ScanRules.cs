@@ -128,6 +128,56 @@ namespace PeldeVik.WebServices.StandIn
         public string ReceiveLocation { get; set; }
     }
 
+    public class SupplierReceipt
+    {
+        public string Id { get; set; }
+        public string Number { get; set; }
+    }
+
+    public class PurchaseOrder
+    {
+        public string Id { get; set; }
+        public string Company { get; set; }
+        public string Supplier { get; set; }
+        public List<SupplierReceipt> Receipts { get; set; } = new List<SupplierReceipt>();
+    }
+
+    public class Bin
+    {
+        public const string Empty = "Empty", Received = "Received", Packed = "Packed";
+        public string Id { get; set; }
+        public string Company { get; set; }
+        public string Status { get; set; } = Empty;
+        public string Receipt { get; set; }
+        public decimal? PercentFull { get; set; }
+        public string Run { get; set; }
+        public string Product { get; set; }
+        public decimal Quantity { get; set; }
+        public decimal Weight { get; set; }
+    }
+
+    public class RunProduct
+    {
+        public string Code { get; set; }
+        public decimal NetWeight { get; set; }
+        public decimal PackageWeight { get; set; }
+    }
+
+    public class Run
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public decimal DefaultQuantity { get; set; }
+        public List<RunProduct> Products { get; set; } = new List<RunProduct>();
+    }
+
+    public class PackingLine
+    {
+        public string Id { get; set; }
+        public string Company { get; set; }
+        public List<Run> Runs { get; set; } = new List<Run>();
+    }
+
     public static class ScanRules
     {
         private static readonly JsonSerializerOptions _json = new JsonSerializerOptions();
@@ -176,6 +226,9 @@ namespace PeldeVik.WebServices.StandIn
             action.IsError = false;
             action.ErrorText = null;
             var company = data.Companies.First(c => c.Id == action.CompanyId);
+            if (action.ItemAction == ItemAction.ReceiveBin || action.ItemAction == ItemAction.BinPack)
+                return !user.Permissions.Contains(action.ItemAction.ToString()) ? Refuse(action, $"You are not allowed to {action.ItemAction}")
+                    : action.ItemAction == ItemAction.ReceiveBin ? ReceiveBin(data, action) : BinPack(data, action);
             var tag = data.Tags.FirstOrDefault(t => t.Company == company.Id && string.Equals(t.Id, action.ItemScan, StringComparison.OrdinalIgnoreCase));
             if (tag == null)
                 return Refuse(action, $"Unknown barcode {action.ItemScan}");
@@ -186,7 +239,8 @@ namespace PeldeVik.WebServices.StandIn
             if (data.Locations.Any(l => l.Company == company.Id && l.Id == action.Target))
                 (action.TargetType, offered) = (TargetType.Location, new[] { ItemAction.Move, ItemAction.Dump });
             else if (order != null)
-                (action.TargetType, offered) = (order.Id == action.Target ? TargetType.SalesOrder : TargetType.SalesOrderProductLine, new[] { ItemAction.Ship });
+                (action.TargetType, offered) = (order.Id == action.Target ? TargetType.SalesOrder : TargetType.SalesOrderProductLine,
+                    new[] { action.ItemAction == ItemAction.StartUnShip ? ItemAction.UnShip : ItemAction.Ship });
             else if (transfer != null)
                 (action.TargetType, offered) = transfer.Id == action.Target
                     ? (TargetType.TransferOrderShipment, new[] { ItemAction.TransferShip })
@@ -198,7 +252,7 @@ namespace PeldeVik.WebServices.StandIn
             if (allowed.Count == 0)
                 return Refuse(action, $"You are not allowed to {offered[0]} to {action.Target}");
 
-            var chosen = action.ItemAction == ItemAction.StartShipping ? ItemAction.Ship : action.ItemAction;
+            var chosen = action.ItemAction == ItemAction.StartShipping ? ItemAction.Ship : action.ItemAction == ItemAction.StartUnShip ? ItemAction.UnShip : action.ItemAction;
             if (chosen == ItemAction.Unknown && allowed.Count == 1)
                 chosen = allowed[0];
             if (chosen == ItemAction.Unknown && Enum.TryParse(Selected(action, "ItemAction"), out ItemAction selection))
@@ -215,7 +269,7 @@ namespace PeldeVik.WebServices.StandIn
             }
             if (!allowed.Contains(chosen))
                 return Refuse(action, $"You are not allowed to {chosen} to {action.Target}");
-            var expected = chosen == ItemAction.TransferReceive ? Tag.InTransit : Tag.InStock;
+            var expected = chosen == ItemAction.TransferReceive ? Tag.InTransit : chosen == ItemAction.UnShip ? Tag.Shipped : Tag.InStock;
             if (tag.Status != expected)
                 return Refuse(action, $"{tag.Id} is {tag.Status}");
 
@@ -265,6 +319,16 @@ namespace PeldeVik.WebServices.StandIn
                     (result.Title, result.Selection) = ("Shipped Qty", new Option { DisplayText = action.Data["Quantity"] });
                     action.TxnOptions = new[] { TxnAction.UnShip };
                     break;
+                case ItemAction.UnShip:
+                    if (tag.SalesOrderLine != line?.Id)
+                        return Refuse(action, $"{tag.Id} was not shipped on {action.Target}");
+                    line.ShippedQty -= tag.Quantity;
+                    (tag.Status, tag.SalesOrderLine, tag.HybridTagId) = (Tag.InStock, null, null);
+                    action.Data["Quantity"] = tag.Quantity.ToString(CultureInfo.InvariantCulture);
+                    action.Data[$"SOProductLine-{action.Target}"] = LineJson(order, line, data);
+                    (result.Title, result.Selection) = ("Unshipped Qty", new Option { DisplayText = action.Data["Quantity"] });
+                    action.TxnOptions = new[] { TxnAction.AdjustAmount };
+                    break;
                 case ItemAction.TransferShip:
                     action.Data["OriginalLocation"] = tag.Location;
                     (tag.Status, tag.TransferOrder, tag.Location) = (Tag.InTransit, transfer.Id, null);
@@ -289,14 +353,133 @@ namespace PeldeVik.WebServices.StandIn
             return action;
         }
 
+        private static ScanAction Complete(ScanAction action, ItemAction done, string id, TxnAction undo)
+        {
+            action.ItemAction = done;
+            action.RequestCompleted = true;
+            action.Timestamp = DateTimeOffset.Now;
+            action.ProcessedTargets = new List<ProcessedTarget> { new ProcessedTarget { Id = id, TargetType = TargetType.Tag } };
+            action.TxnOptions = new[] { undo };
+            return action;
+        }
+
+        private static InformationRequest Request(ScanAction action, string tag, string title, IEnumerable<Option> options = null)
+        {
+            var request = action.InformationRequests.FirstOrDefault(x => x.Tag == tag);
+            if (request == null)
+                action.InformationRequests.Add(request = new InformationRequest { Tag = tag, Title = title, Options = options?.ToList() ?? new List<Option>() });
+            return request;
+        }
+
+        /// <summary>A purchase order is scanned first, its supplier receipt chosen, then each bin scanned is received on that receipt.</summary>
+        private static ScanAction ReceiveBin(Data data, ScanAction action)
+        {
+            var order = data.PurchaseOrders.FirstOrDefault(o => o.Company == action.CompanyId && o.Id == action.Target);
+            if (order == null)
+                return Refuse(action, $"Unknown purchase order {action.Target}");
+            action.TargetType = TargetType.PurchaseOrder;
+            var receiptRequest = Request(action, "SupplierReceipt", "Supplier Receipt", order.Receipts.Select(r => new Option { DisplayText = r.Number, Key = r.Id }));
+            Request(action, "Bin", "Bin");
+            if (string.IsNullOrEmpty(action.ItemScan) || receiptRequest.Selection == null)
+                return action;
+            var receipt = order.Receipts.FirstOrDefault(r => r.Id == receiptRequest.Selection.Key);
+            var bin = data.Bins.FirstOrDefault(b => b.Company == action.CompanyId && b.Id == action.ItemScan);
+            if (receipt == null)
+                return Refuse(action, $"{receiptRequest.Selection.Key} is not a receipt of {order.Id}");
+            if (bin == null)
+                return Refuse(action, $"Unknown bin {action.ItemScan}");
+            if (bin.Status != Bin.Empty)
+                return Refuse(action, $"{bin.Id} is {bin.Status}");
+            (bin.Status, bin.Receipt, bin.PercentFull) = (Bin.Received, receipt.Id, action.PercentFull);
+            receiptRequest.ResultText = receipt.Number;
+            action.Data["UnReceiveBin"] = bin.Id;
+            action.Data["BinTag"] = bin.Id;
+            return Complete(action, ItemAction.ReceiveBin, bin.Id, TxnAction.UnReceiveBin);
+        }
+
+        /// <summary>A packing line (or one of its runs) is scanned first, the run and product chosen, then each bin scanned is packed with the entered quantity and weight.</summary>
+        private static ScanAction BinPack(Data data, ScanAction action)
+        {
+            var line = data.PackingLines.FirstOrDefault(l => l.Company == action.CompanyId && (l.Id == action.Target || l.Runs.Any(r => r.Id == action.Target)));
+            if (line == null)
+                return Refuse(action, $"Unknown packing line or run {action.Target}");
+            var runs = line.Id == action.Target ? line.Runs : line.Runs.Where(r => r.Id == action.Target).ToList();
+            action.TargetType = line.Id == action.Target ? TargetType.PackingLine : TargetType.Run;
+            var runRequest = Request(action, "Run", "Run", runs.Select(r => new Option { DisplayText = r.Name, Key = r.Id }));
+            var productRequest = Request(action, "Product", "Product", runs.SelectMany(r => r.Products).GroupBy(p => p.Code).Select(g => g.First()).Select(p => new Option
+            {
+                DisplayText = p.Code,
+                Key = p.Code,
+                Data = new Dictionary<string, string>
+                {
+                    ["NetWeight"] = p.NetWeight.ToString(CultureInfo.InvariantCulture),
+                    ["PackageWeight"] = p.PackageWeight.ToString(CultureInfo.InvariantCulture),
+                    ["EnteredWeight"] = ((p.NetWeight + p.PackageWeight) * runs[0].DefaultQuantity).ToString(CultureInfo.InvariantCulture)
+                }
+            }));
+            Request(action, "Bin", "Bin");
+            Request(action, "TagWeightPrompt", "Quantity and Weight");
+            if (!action.Data.ContainsKey("Quantity"))
+                action.Data["Quantity"] = runs[0].DefaultQuantity.ToString(CultureInfo.InvariantCulture);
+            if (string.IsNullOrEmpty(action.ItemScan) || runRequest.Selection == null || productRequest.Selection == null)
+                return action;
+
+            var run = runs.FirstOrDefault(r => r.Id == runRequest.Selection.Key);
+            var bin = data.Bins.FirstOrDefault(b => b.Company == action.CompanyId && b.Id == action.ItemScan);
+            if (run == null)
+                return Refuse(action, $"{runRequest.Selection.Key} is not a run of {line.Id}");
+            if (run.Products.All(p => p.Code != productRequest.Selection.Key))
+                return Refuse(action, $"{productRequest.Selection.Key} is not packed on {run.Name}");
+            if (bin == null)
+                return Refuse(action, $"Unknown bin {action.ItemScan}");
+            if (bin.Status != Bin.Empty)
+                return Refuse(action, $"{bin.Id} is {bin.Status}");
+            if (!decimal.TryParse(action.Data["Quantity"], NumberStyles.Number, CultureInfo.InvariantCulture, out var quantity) || quantity <= 0
+                || !action.Data.TryGetValue("EnteredWeight", out var entered) || !decimal.TryParse(entered, NumberStyles.Number, CultureInfo.InvariantCulture, out var weight) || weight < 0)
+                return Refuse(action, "Enter a quantity above 0 and a weight of 0 or more");
+            (bin.Status, bin.Run, bin.Product, bin.Quantity, bin.Weight) = (Bin.Packed, run.Id, productRequest.Selection.Key, quantity, weight);
+            action.Data["BinTag"] = bin.Id;
+            action.InformationRequests.Add(new InformationRequest { Tag = "Result", Title = "Packed Qty", Selection = new Option { DisplayText = action.Data["Quantity"] } });
+            return Complete(action, ItemAction.BinPack, bin.Id, TxnAction.AdjustAmount);
+        }
+
+        /// <summary>The sales order's lines, each as the app's ShipToProductLine, keyed by line id.</summary>
+        public static ScanAction ProductLines(Data data, ScanAction action)
+        {
+            var order = data.SalesOrders.FirstOrDefault(o => o.Company == action.CompanyId && o.Id == action.Target);
+            if (order == null)
+                return Refuse(action, $"Unknown sales order {action.Target}");
+            if (order.ShipStation != action.SOShipStationId)
+                return Refuse(action, $"{order.Id} does not ship from this SO ship station");
+            action.TargetType = TargetType.SalesOrder;
+            action.Data = order.Lines.ToDictionary(l => l.Id, l => LineJson(order, l, data));
+            action.RequestCompleted = true;
+            return action;
+        }
+
         /// <summary>Undoes a processed action, when its tag still stands as the action left it.</summary>
         public static TxnActionContext Undo(Data data, TxnActionContext context)
         {
             var action = context.ScanAction;
-            var tag = data.Tags.FirstOrDefault(t => t.Company == action?.CompanyId && t.Id == action.ProcessedTargets.FirstOrDefault()?.Id);
+            var id = action?.ProcessedTargets.FirstOrDefault()?.Id;
+            var tag = data.Tags.FirstOrDefault(t => t.Company == action?.CompanyId && t.Id == id);
+            var bin = data.Bins.FirstOrDefault(b => b.Company == action?.CompanyId && b.Id == id);
             string refusal = null;
-            if (tag == null || action.TxnOptions?.Contains(context.TxnAction) != true)
+            if ((tag == null && bin == null) || action.TxnOptions?.Contains(context.TxnAction) != true)
                 refusal = $"{context.TxnAction} is not offered for this action";
+            else if (context.TxnAction == TxnAction.AdjustAmount)
+            {
+                if (!context.Parameters.TryGetValue("EnteredAmount", out var entered) || !decimal.TryParse(entered, NumberStyles.Number, CultureInfo.InvariantCulture, out var amount) || amount < 0)
+                    refusal = "Entered amount was not valid";
+                else if (bin != null)
+                    bin.Quantity = amount;
+                else
+                    tag.Quantity = amount;
+            }
+            else if (context.TxnAction == TxnAction.UnReceiveBin && bin?.Status == Bin.Received)
+                (bin.Status, bin.Receipt, bin.PercentFull) = (Bin.Empty, null, null);
+            else if (tag == null)
+                refusal = $"{bin.Id} has changed since; it cannot be undone";
             else if (context.TxnAction == TxnAction.UndoMove && tag.Location == action.Data["Location"] && tag.Status == Tag.InStock)
                 tag.Location = action.Data["OriginalLocation"];
             else if (context.TxnAction == TxnAction.UnDump && tag.Status == Tag.Dumped)

@@ -55,6 +55,9 @@ namespace PeldeVik.WebServices.StandIn
         public List<Tag> Tags { get; set; } = new List<Tag>();
         public List<SalesOrder> SalesOrders { get; set; } = new List<SalesOrder>();
         public List<TransferOrder> TransferOrders { get; set; } = new List<TransferOrder>();
+        public List<PurchaseOrder> PurchaseOrders { get; set; } = new List<PurchaseOrder>();
+        public List<Bin> Bins { get; set; } = new List<Bin>();
+        public List<PackingLine> PackingLines { get; set; } = new List<PackingLine>();
     }
 
     public class LoginPayload
@@ -146,6 +149,13 @@ namespace PeldeVik.WebServices.StandIn
                 lock (data)
                     return UserCompany(context, action.CompanyId) == null ? Results.Text("Unknown company " + action.CompanyId, statusCode: 404)
                         : Results.Json(ScanRules.Process(data, CurrentUser(context), action));
+            });
+
+            handHeld.MapPost("/ProductLines", (HttpContext context, ScanAction action) =>
+            {
+                lock (data)
+                    return UserCompany(context, action.CompanyId) == null ? Results.Text("Unknown company " + action.CompanyId, statusCode: 404)
+                        : Results.Json(ScanRules.ProductLines(data, action));
             });
 
             handHeld.MapPost("/ProcessTxnAction", (HttpContext context, TxnActionContext txn) =>

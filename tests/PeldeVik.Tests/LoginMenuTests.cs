@@ -49,7 +49,7 @@ namespace PeldeVik.Tests
             var companies = await device.Answer("South Warehouse");
             Assert.Equal("Choose a company", companies.Title);
             Assert.Equal(new[] { "North Warehouse", "South Warehouse", "Cancel" }, companies.Buttons);
-            Assert.Equal(new[] { "Item Action", "Bin Pack", "Shipping Action", "Item Detail", "Receive Bins", "History" }, await MenuOptions(device));
+            Assert.Equal(new[] { "Item Action", "Bin Pack", "Shipping Action", "Unship Tag", "Item Detail", "Receive Bins", "History" }, await MenuOptions(device));
             Assert.Equal("Menu - South Warehouse", device.Page.Title);
             var state = (UserStateService)DependencyService.Resolve<IUserStateService>();
             Assert.Equal("South Dock", state.SelectedSOShipStation.Name);
@@ -76,7 +76,7 @@ namespace PeldeVik.Tests
 
             var pages = new (string Option, Type Page)[]
             {
-                ("Item Action", typeof(ItemActionView)), ("Bin Pack", typeof(BinPackView)), ("Shipping Action", typeof(ShippingView)),
+                ("Item Action", typeof(ItemActionView)), ("Bin Pack", typeof(BinPackView)), ("Shipping Action", typeof(ShippingView)), ("Unship Tag", typeof(UnshipTagView)),
                 ("Item Detail", typeof(ItemDetailView)), ("Receive Bins", typeof(ReceiveBinView)), ("History", typeof(HistoryView))
             };
             foreach (var (option, page) in pages)

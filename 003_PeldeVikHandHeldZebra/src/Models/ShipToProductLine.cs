@@ -10,7 +10,7 @@ namespace PeldeVik.HandHeld.Zebra.Models
 {
     public class ShipToProductLine
     {
-        public Task ExecuteShip => ShipFunc(this);
+        public Func<Task> ExecuteShip => () => ShipFunc(this);
         public bool HasBeenShipped { get; set; }
         public string Id { get; set; }
         public string ShipToId { get; set; }

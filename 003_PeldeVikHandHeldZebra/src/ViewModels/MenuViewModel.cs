@@ -157,6 +157,24 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 				});
 			}
 
+			if (_stateService.HasFeature(Feature.UnShipTag) && _stateService.HasActionPermission(ItemAction.UnShip))
+			{
+				menuOptions.Add(new MenuOption
+				{
+					Key = "UnShipTag",
+					DisplayText = await _translationService.TranslateAsync("Unship Tag"),
+					OnSelection = async () =>
+					{
+						_stateService.BumpLastActive();
+						using (var busyHelper = new BusyHelper(BusyManager, "FullScreen", await _translationService.TranslateAsync("Opening Unship Tag")))
+						{
+							var vm = await Xamarin.Forms.DependencyService.Resolve<UnshipTagViewModel>().InitializeAsync();
+							await _navigationService.NavigateTo(vm);
+						}
+					}
+				});
+			}
+
 			if (_stateService.HasFeature(Feature.ItemDetail))
 			{
 				menuOptions.Add(new MenuOption

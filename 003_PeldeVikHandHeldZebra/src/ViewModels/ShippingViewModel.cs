@@ -173,7 +173,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
                     foreach (var kvp in scanActionResponse.Content.Data)
                     {
                         var record = JsonConvert.DeserializeObject<ShipToProductLine>(kvp.Value)
-                                                .Apply(new { OnSelected = new Func<ShipToProductLine, Task>(x => ShipProductLine(x)) });
+                                                .Apply(new { ShipFunc = new Func<ShipToProductLine, Task>(x => ShipProductLine(x)) });
                         tmpProdLines.Add(record);
                     }
                     _productLines = tmpProdLines.OrderBy(p => p.ParentProcessNumber).ThenBy(st => st.ReceiverName).ThenBy(l => l.LineNumber).ToList();

@@ -148,7 +148,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
                     foreach (var kvp in scanActionResponse.Content.Data)
                     {
                         var record = JsonConvert.DeserializeObject<ShipToProductLine>(kvp.Value)
-                                                .Apply(new { OnSelected = new Func<ShipToProductLine, Task>(x => UnShipTag(x)) });
+                                                .Apply(new { ShipFunc = new Func<ShipToProductLine, Task>(x => UnShipTag(x)) });
                         tmpProdLines.Add(record);
                     }
                     ProductLines = tmpProdLines;

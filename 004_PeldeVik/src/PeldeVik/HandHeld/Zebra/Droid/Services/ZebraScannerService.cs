@@ -1,10 +1,12 @@
 /*
  * The scanner service of a Zebra hand-held, on the EMDK: it opens the EMDK, enables the default
  * barcode scanner and keeps a read pending whenever the scanner goes idle. Each scan is handed, as
- * a BarcodeRead with its data and label type, to every source that listens, one listener a source.
+ * a BarcodeRead with its data and label type, to the source that started listening last and still
+ * listens (the page on top), one listener a source.
  */
 using System;
-using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using PeldeVik.HandHeld.Zebra.Models;
 using PeldeVik.HandHeld.Zebra.Services;
@@ -15,8 +17,8 @@ namespace PeldeVik.HandHeld.Zebra.Droid.Services
 {
     public class ZebraScannerService : EMDKManager.IEMDKListener, IScannerService
     {
-        private readonly ConcurrentDictionary<object, (Func<string, Task> onLog, Func<BarcodeRead, Task> onScanCompleted)> _listeners =
-            new ConcurrentDictionary<object, (Func<string, Task>, Func<BarcodeRead, Task>)>();
+        private readonly List<(object source, Func<string, Task> onLog, Func<BarcodeRead, Task> onScanCompleted)> _listeners =
+            new List<(object, Func<string, Task>, Func<BarcodeRead, Task>)>();
         private EMDKManager _emdkManager;
         private Scanner _scanner;
 
@@ -30,7 +32,11 @@ namespace PeldeVik.HandHeld.Zebra.Droid.Services
 
         public void StartListenBarcodeScanner(object source, Func<string, Task> onLog, Func<BarcodeRead, Task> onScanCompleted)
         {
-            _listeners[source] = (onLog, onScanCompleted);
+            lock (_listeners)
+            {
+                _listeners.RemoveAll(x => x.source == source);
+                _listeners.Add((source, onLog, onScanCompleted));
+            }
         }
 
         public void StopBarcodeScanner()
@@ -42,7 +48,8 @@ namespace PeldeVik.HandHeld.Zebra.Droid.Services
 
         public void StopListeningBarcodeScanner(object source)
         {
-            _listeners.TryRemove(source, out _);
+            lock (_listeners)
+                _listeners.RemoveAll(x => x.source == source);
         }
 
         /// <summary>Raising starts a read as the trigger does; lowering ends the pending read.</summary>
@@ -97,15 +104,19 @@ namespace PeldeVik.HandHeld.Zebra.Droid.Services
             foreach (var scanData in scanDataCollection.GetScanData())
             {
                 var barcode = new BarcodeRead(scanData.LabelType.ToString(), scanData.Data);
-                foreach (var listener in _listeners.Values)
-                    listener.onScanCompleted(barcode);
+                Listening()?.onScanCompleted(barcode);
             }
+        }
+
+        private (object source, Func<string, Task> onLog, Func<BarcodeRead, Task> onScanCompleted)? Listening()
+        {
+            lock (_listeners)
+                return _listeners.Count == 0 ? ((object, Func<string, Task>, Func<BarcodeRead, Task>)?)null : _listeners[_listeners.Count - 1];
         }
 
         private void Log(string message)
         {
-            foreach (var listener in _listeners.Values)
-                listener.onLog?.Invoke(message);
+            Listening()?.onLog?.Invoke(message);
         }
     }
 }

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace PeldeVik.HandHeld.Zebra.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class UnshipTagView : ContentPage
+    {
+        public UnshipTagView()
+        {
+            InitializeComponent();
+        }
+    }
+}
