@@ -126,7 +126,7 @@ namespace LanvaTro.Common.CommHub.Client
 
             _processingLoop = Task.Run(() =>
             {
-                _logger.LogInformation("Message Processing loop started.");
+                _logger?.LogInformation("Message Processing loop started.");
                 while (true)
                 {
                     _newMessages.WaitOne();

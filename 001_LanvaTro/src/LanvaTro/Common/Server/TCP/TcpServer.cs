@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace LanvaTro.Common.Server.TCP
 {
@@ -41,14 +42,15 @@ namespace LanvaTro.Common.Server.TCP
 
         #region Constructors
 
-        public TcpServer(int pPort) : this(IPAddress.Any, pPort)
+        public TcpServer(int pPort, ILogger logger = null) : this(IPAddress.Any, pPort, logger)
         {
         }
 
-        public TcpServer(IPAddress pIpAddress, int pPort)
+        public TcpServer(IPAddress pIpAddress, int pPort, ILogger logger = null)
         {
             _port = pPort;
             _ip = pIpAddress;
+            _logger = logger ?? NullLogger.Instance;
         }
 
         #endregion Constructors
@@ -269,7 +271,7 @@ namespace LanvaTro.Common.Server.TCP
 
             if (_listenThread != null)
             {
-                _listenThread.Abort();
+                _listenThread.Join();
                 _listenThread = null;
             }
 
