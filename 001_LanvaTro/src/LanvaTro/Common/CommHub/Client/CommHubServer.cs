@@ -56,7 +56,7 @@ namespace LanvaTro.Common.CommHub.Client
                     {
                         using (var Client = await GetClient(cToken))
                         {
-                            var response = await Client.GetAsync($"{_config.ApiBase.TrimEnd('/')}/Relay/WaitForMessages").ConfigureAwait(false);
+                            var response = await Client.GetAsync($"{_config.ApiBase.TrimEnd('/')}/Relay/WaitForMessages", cToken).ConfigureAwait(false);
                             response.EnsureSuccessStatusCode();
 
                             List<Message> messages = await response.DeserializeContent<List<Message>>(null).ConfigureAwait(false);
