@@ -108,7 +108,12 @@ namespace LanvaTro.Common.Example
             {
                 using (var client = new TcpClient())
                 {
-                    client.Connect(IPAddress.Loopback, port);
+                    // StartServer starts listening on its own thread: the first connection may come before it listens.
+                    for (var attempt = 1; !client.Connected; attempt++)
+                    {
+                        try { client.Connect(IPAddress.Loopback, port); }
+                        catch (SocketException) when (attempt < 20) { Thread.Sleep(100); }
+                    }
                     var stream = client.GetStream();
                     var request = Encoding.UTF8.GetBytes(text);
                     stream.Write(request, 0, request.Length);
