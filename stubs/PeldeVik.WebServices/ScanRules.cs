@@ -274,6 +274,7 @@ namespace PeldeVik.WebServices.StandIn
                 return Refuse(action, $"{tag.Id} is {tag.Status}");
 
             var result = new InformationRequest { Tag = "Result" };
+            TxnAction undo;
             switch (chosen)
             {
                 case ItemAction.Move:
@@ -282,7 +283,7 @@ namespace PeldeVik.WebServices.StandIn
                     action.Data["OriginalLocation"] = tag.Location;
                     action.Data["Location"] = tag.Location = action.Target;
                     (result.Title, result.Selection) = ("From", new Option { DisplayText = action.Data["OriginalLocation"] });
-                    action.TxnOptions = new[] { TxnAction.UndoMove };
+                    undo = TxnAction.UndoMove;
                     break;
                 case ItemAction.Dump:
                     if (tag.Quantity > 0 && Selected(action, "PromptBinDump") != "Dump")
@@ -298,7 +299,7 @@ namespace PeldeVik.WebServices.StandIn
                     action.Data["UnDumpData"] = $"{tag.Quantity.ToString(CultureInfo.InvariantCulture)}|{tag.Location}";
                     (result.Title, result.Selection) = ("Dumped Qty", new Option { DisplayText = tag.Quantity.ToString(CultureInfo.InvariantCulture) });
                     (tag.Quantity, tag.Status, tag.Location) = (0, Tag.Dumped, action.Target);
-                    action.TxnOptions = new[] { TxnAction.UnDump };
+                    undo = TxnAction.UnDump;
                     break;
                 case ItemAction.Ship:
                     if (line == null || line.OrderedQty <= line.ShippedQty)
@@ -317,7 +318,7 @@ namespace PeldeVik.WebServices.StandIn
                     action.Data["Print HybridTag from Handheld"] = company.PrintLabelsFromHandheld ? "true" : "false";
                     action.Data["Print HybridTag"] = "HybridTagId: " + tag.HybridTagId;
                     (result.Title, result.Selection) = ("Shipped Qty", new Option { DisplayText = action.Data["Quantity"] });
-                    action.TxnOptions = new[] { TxnAction.UnShip };
+                    undo = TxnAction.UnShip;
                     break;
                 case ItemAction.UnShip:
                     if (tag.SalesOrderLine != line?.Id)
@@ -327,30 +328,26 @@ namespace PeldeVik.WebServices.StandIn
                     action.Data["Quantity"] = tag.Quantity.ToString(CultureInfo.InvariantCulture);
                     action.Data[$"SOProductLine-{action.Target}"] = LineJson(order, line, data);
                     (result.Title, result.Selection) = ("Unshipped Qty", new Option { DisplayText = action.Data["Quantity"] });
-                    action.TxnOptions = new[] { TxnAction.AdjustAmount };
+                    undo = TxnAction.AdjustAmount;
                     break;
                 case ItemAction.TransferShip:
                     action.Data["OriginalLocation"] = tag.Location;
                     (tag.Status, tag.TransferOrder, tag.Location) = (Tag.InTransit, transfer.Id, null);
                     (result.Title, result.Selection) = ("From", new Option { DisplayText = action.Data["OriginalLocation"] });
-                    action.TxnOptions = new[] { TxnAction.UnShip };
+                    undo = TxnAction.UnShip;
                     break;
                 case ItemAction.TransferReceive:
                     if (tag.TransferOrder != transfer.Id)
                         return Refuse(action, $"{tag.Id} is not on {transfer.Id}");
                     (tag.Status, tag.Location) = (Tag.InStock, transfer.ReceiveLocation);
                     (result.Title, result.Selection) = ("Received At", new Option { DisplayText = tag.Location });
-                    action.TxnOptions = new[] { TxnAction.UnReceive };
+                    undo = TxnAction.UnReceive;
                     break;
                 default:
                     return Refuse(action, $"{chosen} is not done from Item Action");
             }
             action.InformationRequests.Add(result);
-            action.ItemAction = chosen;
-            action.RequestCompleted = true;
-            action.Timestamp = DateTimeOffset.Now;
-            action.ProcessedTargets = new List<ProcessedTarget> { new ProcessedTarget { Id = tag.Id, TargetType = TargetType.Tag } };
-            return action;
+            return Complete(action, chosen, tag.Id, undo);
         }
 
         private static ScanAction Complete(ScanAction action, ItemAction done, string id, TxnAction undo)

@@ -109,6 +109,7 @@ namespace PeldeVik.WebServices.StandIn
 
             var handHeld = root.MapGroup("/api/HandHeld");
             UserRecord CurrentUser(HttpContext context) => data.Users.First(u => u.Username == (string)context.Items["user"]);
+            IResult UnknownCompany(string companyId) => Results.Text("Unknown company " + companyId, statusCode: 404);
             Company UserCompany(HttpContext context, string companyId) =>
                 CurrentUser(context).Companies.Contains(companyId, StringComparer.OrdinalIgnoreCase) ? data.Companies.FirstOrDefault(c => string.Equals(c.Id, companyId, StringComparison.OrdinalIgnoreCase)) : null;
 
@@ -127,19 +128,19 @@ namespace PeldeVik.WebServices.StandIn
                 Results.Json(data.Companies.Where(c => CurrentUser(context).Companies.Contains(c.Id, StringComparer.OrdinalIgnoreCase)).Select(c => new IdName { Id = c.Id, Name = c.Name })));
 
             handHeld.MapGet("/UserSOShipStationList", (HttpContext context, string companyId) =>
-                UserCompany(context, companyId) is Company company ? Results.Json(company.SoShipStations) : Results.Text("Unknown company " + companyId, statusCode: 404));
+                UserCompany(context, companyId) is Company company ? Results.Json(company.SoShipStations) : UnknownCompany(companyId));
 
             handHeld.MapGet("/InactiveLogoutTime", (HttpContext context, string companyId) =>
-                UserCompany(context, companyId) == null ? Results.Text("Unknown company " + companyId, statusCode: 404)
+                UserCompany(context, companyId) == null ? UnknownCompany(companyId)
                     : Results.Json(data.InactiveLogoutMinutes.TryGetValue(companyId, out var minutes) ? minutes : 0));
 
             handHeld.MapGet("/Permissions", (HttpContext context, string companyId) =>
-                UserCompany(context, companyId) == null ? Results.Text("Unknown company " + companyId, statusCode: 404) : Results.Json(CurrentUser(context).Permissions));
+                UserCompany(context, companyId) == null ? UnknownCompany(companyId) : Results.Json(CurrentUser(context).Permissions));
 
             handHeld.MapGet("/TargetDetail", (HttpContext context, string companyId, string targetId) =>
             {
                 lock (data)
-                    return UserCompany(context, companyId) == null ? Results.Text("Unknown company " + companyId, statusCode: 404)
+                    return UserCompany(context, companyId) == null ? UnknownCompany(companyId)
                         : ScanRules.Detail(data, companyId, targetId) is List<object> details ? Results.Json(details)
                         : Results.Text($"Unknown target {targetId}", statusCode: 404);
             });
@@ -147,21 +148,21 @@ namespace PeldeVik.WebServices.StandIn
             handHeld.MapPost("/ProcessScanAction", (HttpContext context, ScanAction action) =>
             {
                 lock (data)
-                    return UserCompany(context, action.CompanyId) == null ? Results.Text("Unknown company " + action.CompanyId, statusCode: 404)
+                    return UserCompany(context, action.CompanyId) == null ? UnknownCompany(action.CompanyId)
                         : Results.Json(ScanRules.Process(data, CurrentUser(context), action));
             });
 
             handHeld.MapPost("/ProductLines", (HttpContext context, ScanAction action) =>
             {
                 lock (data)
-                    return UserCompany(context, action.CompanyId) == null ? Results.Text("Unknown company " + action.CompanyId, statusCode: 404)
+                    return UserCompany(context, action.CompanyId) == null ? UnknownCompany(action.CompanyId)
                         : Results.Json(ScanRules.ProductLines(data, action));
             });
 
             handHeld.MapPost("/ProcessTxnAction", (HttpContext context, TxnActionContext txn) =>
             {
                 lock (data)
-                    return UserCompany(context, txn.ScanAction?.CompanyId) == null ? Results.Text("Unknown company " + txn.ScanAction?.CompanyId, statusCode: 404)
+                    return UserCompany(context, txn.ScanAction?.CompanyId) == null ? UnknownCompany(txn.ScanAction?.CompanyId)
                         : Results.Json(ScanRules.Undo(data, txn));
             });
 
