@@ -31,7 +31,7 @@ namespace PeldeVik.Tests
             // The exported TextEntryRenderer is set on each TextEntry of the shown page, as its templates place them.
             var entries = new System.Collections.Generic.List<TextEntry>();
             for (var turn = 0; turn < 100 && entries.Count < 2; turn++)
-                await Android.OS.Looper.MainLooper.Run(() => entries = Descendants(login).OfType<TextEntry>().ToList());
+                await Android.OS.Looper.MainLooper.Run(() => entries = Launcher.Descendants(login).OfType<TextEntry>().ToList());
             Assert.Equal(2, entries.Count);
             foreach (var entry in entries)
             {
@@ -41,8 +41,5 @@ namespace PeldeVik.Tests
                 Assert.Equal(0, Assert.IsType<Android.Graphics.Drawables.GradientDrawable>(control.Background).Color);
             }
         }
-
-        private static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
     }
 }

@@ -4,17 +4,14 @@ using System.Threading.Tasks;
 using PeldeVik.HandHeld.Zebra.Models;
 using PeldeVik.HandHeld.Zebra.ViewModels;
 using PeldeVik.HandHeld.Zebra.Views;
-using Symbol.XamarinEMDK;
 using Symbol.XamarinEMDK.Barcode;
 using Xunit;
 
 namespace PeldeVik.Tests
 {
     [Collection("Forms")]
-    public class BinAndShippingTests : IDisposable
+    public class BinAndShippingTests
     {
-        public void Dispose() => EMDKDevice.UnmapJar();
-
         private static async Task<HandHeld> StartAsLead()
         {
             var device = await HandHeld.StartAsync(zebra: true);
@@ -101,7 +98,7 @@ namespace PeldeVik.Tests
             await device.Until(() => itemAction.LastAction?.ItemAction == ItemAction.Ship && itemAction.LastAction.ItemScan == "TAG-0002" ? itemAction : null, "the shipment");
             Assert.Contains("RemainQty:7", itemAction.ProdLineInfo);
 
-            await Android.OS.Looper.MainLooper.Run(device.Activity.OnBackPressed);
+            await device.Back();
             await device.UntilPage<ShippingView>();
             await device.Until(() => shipping.ProductLines?.FirstOrDefault()?.RemainingQty == 7m ? shipping : null, "the line's new count");
         }

@@ -17,6 +17,18 @@ namespace PeldeVik.Tests
     /// <summary>The app started by the launcher on a fresh data folder, against the server stand-in on a free port, as a tester drives it.</summary>
     internal sealed class HandHeld : IAsyncDisposable
     {
+        private bool _zebra;
+
+        /// <summary>A port on this machine that nothing listens on.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         public WebApplication Server { get; private set; }
         public MainActivity Activity { get; private set; }
         public int Port { get; private set; }
@@ -24,10 +36,7 @@ namespace PeldeVik.Tests
         public static async Task<HandHeld> StartAsync(bool zebra = false, bool serverUp = true)
         {
             Environment.SetEnvironmentVariable("ANDROID_DATA", Directory.CreateTempSubdirectory("peldevik").FullName);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var device = new HandHeld { Port = ((IPEndPoint)listener.LocalEndpoint).Port };
-            listener.Stop();
+            var device = new HandHeld { Port = FreePort(), _zebra = zebra };
             if (serverUp)
             {
                 device.Server = PeldeVik.WebServices.StandIn.Server.Build(device.Port, Path.Combine(AppContext.BaseDirectory, "data.json"));
@@ -88,6 +97,10 @@ namespace PeldeVik.Tests
 
         public Task Tap(string text) => Run(page => Launcher.Tap(page, text));
 
+        public Task Complete(string field) => Run(page => Launcher.FindEntry(page, field).SendCompleted());
+
+        public Task Back() => Looper.MainLooper.Run(Activity.OnBackPressed);
+
         public async Task<Xamarin.Forms.Platform.Android.Dialog> Answer(string button)
         {
             var dialog = await UntilDialog();
@@ -104,10 +117,12 @@ namespace PeldeVik.Tests
             await Tap("Login");
         }
 
-        /// <summary>The device shuts down: its scanner is released and the server stops.</summary>
+        /// <summary>The device shuts down: its scanner is released, a Zebra device's EMDK jar unmapped, and the server stops.</summary>
         public async ValueTask DisposeAsync()
         {
             DependencyService.Get<PeldeVik.HandHeld.Zebra.Services.IScannerService>()?.StopBarcodeScanner();
+            if (_zebra)
+                Symbol.XamarinEMDK.EMDKDevice.UnmapJar();
             if (Server != null)
                 await Server.DisposeAsync();
         }

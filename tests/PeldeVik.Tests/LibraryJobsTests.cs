@@ -24,15 +24,6 @@ namespace PeldeVik.Tests
 {
     public class LibraryJobsTests
     {
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void Encryption_RoundTripsWithTheSecret_AndAWrongSecretGivesNoText()
         {
@@ -57,7 +48,7 @@ namespace PeldeVik.Tests
         [Fact]
         public void TcpServer_ServesItsWorkOnThePort_AndRefusesConnectionsOnceStopped()
         {
-            var port = FreePort();
+            var port = HandHeld.FreePort();
             Assert.Equal("HELLO DOCK", Program.Tcp(port, "hello dock"));
 
             using var client = new TcpClient();
@@ -131,7 +122,7 @@ namespace PeldeVik.Tests
         [Fact]
         public async Task CommHub_ServerAnswersTheClientsCommand_AndTheHubRefusesAWrongSecretAndAnUnknownSubscriber()
         {
-            var port = FreePort();
+            var port = HandHeld.FreePort();
             await using var relay = CommHub.Relay.Relay.Build(port, Path.Combine(AppContext.BaseDirectory, "subscribers.json"));
             await relay.StartAsync();
             var hub = "http://localhost:" + port;

@@ -83,7 +83,7 @@ namespace PeldeVik.Tests
             {
                 await device.Tap(option);
                 await device.Until(() => page.IsInstanceOfType(device.Page) ? device.Page : null, page.Name);
-                await Android.OS.Looper.MainLooper.Run(device.Activity.OnBackPressed);
+                await device.Back();
                 await device.UntilPage<MenuView>();
             }
 

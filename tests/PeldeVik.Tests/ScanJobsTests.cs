@@ -8,7 +8,6 @@ using PeldeVik.HandHeld.Zebra.Models;
 using PeldeVik.HandHeld.Zebra.Services;
 using PeldeVik.HandHeld.Zebra.ViewModels;
 using PeldeVik.HandHeld.Zebra.Views;
-using Symbol.XamarinEMDK;
 using Symbol.XamarinEMDK.Barcode;
 using Xamarin.Forms;
 using Xunit;
@@ -16,10 +15,8 @@ using Xunit;
 namespace PeldeVik.Tests
 {
     [Collection("Forms")]
-    public class ScanJobsTests : IDisposable
+    public class ScanJobsTests
     {
-        public void Dispose() => EMDKDevice.UnmapJar();
-
         private static UserStateService State => (UserStateService)DependencyService.Resolve<IUserStateService>();
 
         [Fact]
@@ -30,13 +27,13 @@ namespace PeldeVik.Tests
             var detail = await device.Open<ItemDetailViewModel>("Item Detail");
 
             await device.Type("Target Scan", "TAG-0003");
-            await device.Run(page => Android.Launcher.Launcher.FindEntry(page, "Target Scan").SendCompleted());
+            await device.Complete("Target Scan");
             var shown = await device.Until(() => detail.TargetDetail?.Count > 0 ? detail.TargetDetail : null, "the details");
             Assert.Equal("TAG-0003", shown.Single().TargetId);
             Assert.Equal(new[] { "Product=PRD-200", "Quantity=8", "Location=LOC-B1", "Status=InStock" }, shown.Single().Details.Select(d => d.Key + "=" + d.Value));
 
             await device.Type("Target Scan", "NOPE");
-            await device.Run(page => Android.Launcher.Launcher.FindEntry(page, "Target Scan").SendCompleted());
+            await device.Complete("Target Scan");
             Assert.Equal("Unknown target NOPE", (await device.Answer("Acknowledge")).Message);
             Assert.Null(detail.TargetDetail);
         }
@@ -56,7 +53,7 @@ namespace PeldeVik.Tests
             Assert.Equal("LOC-B1", device.Tag("TAG-0001").Location);
             Assert.Null(itemAction.FromScan);
 
-            await Android.OS.Looper.MainLooper.Run(device.Activity.OnBackPressed);
+            await device.Back();
             await device.UntilPage<MenuView>();
             await device.Tap("History");
             await device.UntilPage<HistoryView>();
@@ -144,7 +141,7 @@ namespace PeldeVik.Tests
             await using var device = await HandHeld.StartAsync();
             await device.LoginToMenu("clerk", "clerk-pass");
 
-            await Android.OS.Looper.MainLooper.Run(device.Activity.OnBackPressed);
+            await device.Back();
             Assert.False(device.Activity.IsFinishing);
             Assert.IsType<MenuView>(device.Page);
         }

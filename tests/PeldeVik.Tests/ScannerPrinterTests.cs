@@ -7,7 +7,6 @@ using PeldeVik.HandHeld.Zebra.Droid.Services;
 using PeldeVik.HandHeld.Zebra.Services;
 using PeldeVik.HandHeld.Zebra.ViewModels;
 using PeldeVik.HandHeld.Zebra.Views;
-using Symbol.XamarinEMDK;
 using Symbol.XamarinEMDK.Barcode;
 using Xamarin.Forms;
 using Xunit;
@@ -20,46 +19,31 @@ namespace PeldeVik.Tests
         [Fact]
         public async Task MainActivity_StartsTheZebraScanner_OnlyWhenTheEmdkJarIsMapped()
         {
-            try
-            {
-                await using (var zebra = await HandHeld.StartAsync(zebra: true))
-                    Assert.IsType<ZebraScannerService>(DependencyService.Get<IScannerService>());
-                EMDKDevice.UnmapJar();
-                await using (var plain = await HandHeld.StartAsync())
-                    Assert.IsType<NoZebraHardwareService>(DependencyService.Get<IScannerService>());
-            }
-            finally
-            {
-                EMDKDevice.UnmapJar();
-            }
+            await using (var zebra = await HandHeld.StartAsync(zebra: true))
+                Assert.IsType<ZebraScannerService>(DependencyService.Get<IScannerService>());
+            await using (var plain = await HandHeld.StartAsync())
+                Assert.IsType<NoZebraHardwareService>(DependencyService.Get<IScannerService>());
         }
 
         [Fact]
         public async Task Scan_ReachesTheListeningPage_AndStopsReachingItOnceItIsLeft()
         {
-            try
-            {
-                await using var device = await HandHeld.StartAsync(zebra: true);
-                await device.Login("picker", "picker-pass");
-                await device.Answer("Dock 1");
-                await device.UntilPage<MenuView>();
-                await device.Tap("Item Detail");
-                var detail = (ItemDetailViewModel)(await device.UntilPage<ItemDetailView>()).BindingContext;
+            await using var device = await HandHeld.StartAsync(zebra: true);
+            await device.Login("picker", "picker-pass");
+            await device.Answer("Dock 1");
+            await device.UntilPage<MenuView>();
+            await device.Tap("Item Detail");
+            var detail = (ItemDetailViewModel)(await device.UntilPage<ItemDetailView>()).BindingContext;
 
-                // The page starts listening as it is first shown; the trigger is pressed until it hears.
-                await device.Until(() => Scanner.Feed("TAG-0001", LabelType.GS1_128) > 0 && detail.TargetId == "TAG-0001" ? detail.Log : null, "the scan on Item Detail");
-                Assert.StartsWith("GS1_128 scan data received", detail.Log);
+            // The page starts listening as it is first shown; the trigger is pressed until it hears.
+            await device.Until(() => Scanner.Feed("TAG-0001", LabelType.GS1_128) > 0 && detail.TargetId == "TAG-0001" ? detail.Log : null, "the scan on Item Detail");
+            Assert.StartsWith("GS1_128 scan data received", detail.Log);
 
-                await Android.OS.Looper.MainLooper.Run(device.Activity.OnBackPressed);
-                await device.UntilPage<MenuView>();
-                Assert.True(Scanner.Feed("TAG-0002") > 0);
-                await Task.Delay(300);
-                Assert.Equal("TAG-0001", detail.TargetId);
-            }
-            finally
-            {
-                EMDKDevice.UnmapJar();
-            }
+            await device.Back();
+            await device.UntilPage<MenuView>();
+            Assert.True(Scanner.Feed("TAG-0002") > 0);
+            await Task.Delay(300);
+            Assert.Equal("TAG-0001", detail.TargetId);
         }
 
         [Fact]
