@@ -96,8 +96,10 @@ namespace PeldeVik.Tests
             await device.LoginToMenu("picker", "picker-pass", "Dock 1");
             var itemAction = await device.Open<ItemActionViewModel>("Item Action");
 
-            await device.Scan("NOPE", () => itemAction.FromScan == "NOPE");
-            Scanner.Feed("LOC-B1");
+            // Typed scans are sent by the Send button.
+            await device.Type("Item Scan", "NOPE");
+            await device.Type("Target Scan", "LOC-B1");
+            await device.Tap("Send");
             Assert.Equal("Unknown barcode NOPE", (await device.Answer("Acknowledge")).Message);
 
             await device.Scan("TAG-0002", () => itemAction.FromScan == "TAG-0002");

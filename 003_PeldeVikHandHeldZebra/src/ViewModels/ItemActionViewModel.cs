@@ -199,7 +199,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
             await AsessState();
         }
 
-        private async Task AsessState()
+        public async Task AsessState()
         {
             _userStateService.BumpLastActive();
             if (FromScan.IsNotNullOrEmpty() && ToScan.IsNotNullOrEmpty())
