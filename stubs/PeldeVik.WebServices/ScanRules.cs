@@ -259,12 +259,7 @@ namespace PeldeVik.WebServices.StandIn
                 chosen = selection;
             if (chosen == ItemAction.Unknown)
             {
-                action.InformationRequests.Add(new InformationRequest
-                {
-                    Tag = "ItemAction",
-                    Title = "Choose an action",
-                    Options = allowed.Select(a => new Option { DisplayText = a.ToString(), Key = a.ToString() }).ToList()
-                });
+                Request(action, "ItemAction", "Choose an action", allowed.Select(a => new Option { DisplayText = a.ToString(), Key = a.ToString() }));
                 return action;
             }
             if (!allowed.Contains(chosen))
@@ -288,12 +283,8 @@ namespace PeldeVik.WebServices.StandIn
                 case ItemAction.Dump:
                     if (tag.Quantity > 0 && Selected(action, "PromptBinDump") != "Dump")
                     {
-                        action.InformationRequests.Add(new InformationRequest
-                        {
-                            Tag = "PromptBinDump",
-                            Title = $"{tag.Id} still holds {tag.Quantity.ToString(CultureInfo.InvariantCulture)} of {tag.Product}",
-                            Options = new List<Option> { new Option { DisplayText = "Dump", Key = "Dump" }, new Option { DisplayText = "Cancel", Key = "Cancel" } }
-                        });
+                        Request(action, "PromptBinDump", $"{tag.Id} still holds {tag.Quantity.ToString(CultureInfo.InvariantCulture)} of {tag.Product}",
+                            new[] { new Option { DisplayText = "Dump", Key = "Dump" }, new Option { DisplayText = "Cancel", Key = "Cancel" } });
                         return action;
                     }
                     action.Data["UnDumpData"] = $"{tag.Quantity.ToString(CultureInfo.InvariantCulture)}|{tag.Location}";
