@@ -69,9 +69,10 @@ namespace LanvaTro.Common.XamarinForms
 
             var cancelSource = tSource == null ? new System.Threading.CancellationTokenSource() : tSource;
 
-            // The translation is awaited before the new context exists, so during that wait no
-            // spinner is held in activeSpinnerContext.
+            // The translation is awaited before the new context exists; a spinner that another
+            // start set during that wait is cancelled before it is replaced.
             var busyHelper = new BusyHelper(BusyManager, localActivityName, await DependencyService.Resolve<ITranslationService>().TranslateAsync(localDisplayMessage), false);
+            activeSpinnerContext?.Cancel();
             activeSpinnerContext = new SpinnerContext(busyHelper, cancelSource);
             Console.WriteLine($"Setting Spinner Context with hashcode: {activeSpinnerContext.GetHashCode()}.");
 

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using LanvaTro.Common.ChangeTracking;
 using LanvaTro.Common.ErrorHandling;
 using LanvaTro.Common.Events;
 using LanvaTro.Common.I18N;
+using LanvaTro.Common.Models;
 using LanvaTro.Common.MVVM;
 using LanvaTro.Common.UserInteraction;
 using LanvaTro.Common.Validation;
@@ -23,6 +25,14 @@ namespace PeldeVik.Tests
         public Task<string> TranslateAsync(string inStr) => Task.FromResult(inStr);
     }
 
+    /// <summary>A connectivity check during which the caller cancels its work.</summary>
+    public class CancelledWhileChecking : INetworkConnectivityService
+    {
+        public CancellationTokenSource Source = new CancellationTokenSource();
+        public bool IsConnected => true;
+        public Task<bool> PerformConnectivityCheck(bool allowUserPrompts, CancellationToken cToken = default) { Source.Cancel(); return Task.FromResult(true); }
+    }
+
     public class LanvaTroCommonTests
     {
         private static ExecutionBroker NewBroker(RecordingDisplay display) => new ExecutionBroker(display, display, NullLoggerFactory.Instance);
@@ -36,6 +46,8 @@ namespace PeldeVik.Tests
             var ok = await broker.TryExecute(() => Task.FromResult(42));
             Assert.True(ok.IsSuccess);
             Assert.Equal(42, ok.Content);
+            ok.DisplayErrorToUser(this, e => e.Message);
+            Assert.Empty(display.Errors);
 
             var failed = await broker.TryBackgroundExecute<int>(() => throw new InvalidOperationException("boom"));
             Assert.True(failed.IsError);
@@ -62,6 +74,21 @@ namespace PeldeVik.Tests
         }
 
         [Fact]
+        public async Task ExecutionBroker_ConfirmedWorkIsNotRunOnceTheCallerCancelsIt()
+        {
+            var display = new RecordingDisplay();
+            var connectivity = new CancelledWhileChecking();
+            var broker = new ExecutionBroker(display, display, NullLoggerFactory.Instance, connectivity);
+            var runs = 0;
+            var once = await broker.AreYouSureTryExecute(this, "sure?", () => { runs++; return Task.CompletedTask; }, cToken: connectivity.Source.Token);
+            connectivity.Source = new CancellationTokenSource();
+            var retried = await broker.AreYouSureTryExecute(this, "sure?", () => { runs++; return Task.CompletedTask; }, 3, cToken: connectivity.Source.Token);
+            Assert.Equal(0, runs);
+            Assert.IsType<TaskCanceledException>(once.Exception);
+            Assert.IsType<TaskCanceledException>(retried.Exception);
+        }
+
+        [Fact]
         public async Task TransactionBroker_GathersEveryErrorOfItsWork()
         {
             var display = new RecordingDisplay();
@@ -69,10 +96,11 @@ namespace PeldeVik.Tests
             await tx.TryExecute(() => throw new Exception("first"));
             await tx.TryExecute(() => Task.CompletedTask);
             await tx.TryExecute(() => throw new Exception("second"));
+            await tx.AreYouSureTryExecute<int>(this, "sure?", () => throw new Exception("confirmed"), (Func<Exception, Task>)null);
             await tx.WhenAll();
             Assert.True(tx.HasErrors);
             var ex = Assert.Throws<AggregateException>(() => tx.EnsureSuccessfullResult());
-            Assert.Equal(2, ex.InnerExceptions.Count);
+            Assert.Equal(3, ex.InnerExceptions.Count);
         }
 
         public class Ping { }
@@ -118,13 +146,28 @@ namespace PeldeVik.Tests
             Assert.True(person.IsDirty);
             Assert.Contains("Name", changed);
 
+            person.Name = "Bob";
+            changed.Clear();
             person.UndoLastChange();
             Assert.Equal(30, person.Age);
             Assert.Equal("Bob", person.Name);
+            Assert.Equal(new[] { "Age" }, changed);
+
+            changed.Clear();
+            person.NotifyPropertiesChanged();
+            Assert.Contains("Name", changed);
+            Assert.Contains("Age", changed);
 
             person.RevertAllToOriginalValues();
             Assert.Equal("Ann", person.Name);
             Assert.False(person.IsDirty);
+
+            var dictionary = new LanvaTroDictionary<string, int>();
+            dictionary.Add("pallets", 4);
+            dictionary.ClearDirtyFlags();
+            Assert.False(dictionary.IsDirty);
+            dictionary.Clear();
+            Assert.True(dictionary.IsDirty);
         }
 
         [Fact]
@@ -153,6 +196,7 @@ namespace PeldeVik.Tests
             allowed = true;
             await command.ExecuteAsync();
             Assert.Equal(1, runs);
+            Assert.True(((System.Windows.Input.ICommand)new AsyncCommand<int>(p => Task.CompletedTask)).CanExecute(null));
 
             var handled = new TaskCompletionSource<Exception>();
             System.Windows.Input.ICommand failing = new AsyncCommand<string>(p => throw new Exception(p), errorHandler: new TaskErrorHandler(e => handled.SetResult(e)));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -33,7 +34,25 @@ namespace PeldeVik.Tests
 
             var des = DESCryptography.Encrypt("pallet 7", "abcdefgh-1");
             Assert.Equal("pallet 7", DESCryptography.Decrypt(des, "abcdefgh-2"));
-            Assert.Equal(string.Empty, DESCryptography.Decrypt(des, "zyxwvuts"));
+            Assert.Null(DESCryptography.Decrypt(des, "zyxwvuts"));
+            Assert.Null(DESCryptography.Encrypt("pallet 7", "short"));
+            Assert.ThrowsAny<ArgumentException>(() => DESCryptography.DecryptObject<Echo>(DESCryptography.EncryptObject(new Echo { Text = "pallet 7" }, "abcdefgh"), "zyxwvuts"));
+
+            // The one-argument calls use the caller's SecretKey, and there is no built-in key
+            DESCryptography.SecretKey = null;
+            Assert.Null(DESCryptography.Encrypt("pallet 7"));
+            DESCryptography.SecretKey = "dock-key-9";
+            Assert.Equal("pallet 7", DESCryptography.Decrypt(DESCryptography.Encrypt("pallet 7"), "dock-key"));
+        }
+
+        [Fact]
+        public void DataTableXml_WritesTheRows_AndLeavesTheTablesNameInItsDataSet()
+        {
+            var orders = new DataSet("warehouse").Tables.Add("Orders");
+            orders.Columns.Add("Id");
+            orders.Rows.Add("SO-1001");
+            Assert.Contains("<Id>SO-1001</Id>", orders.ToXml());
+            Assert.Same(orders, orders.DataSet.Tables["Orders"]);
         }
 
         [Fact]
@@ -59,7 +78,8 @@ namespace PeldeVik.Tests
         public async Task IntervalTask_TicksUntilStopped_AndRunsAtOnceWhenAsked()
         {
             var ticks = 0;
-            using var task = new IntervalTask(TimeSpan.FromMilliseconds(30), () => { ticks++; return Task.CompletedTask; });
+            // The second tick fails: the task keeps ticking
+            using var task = new IntervalTask(TimeSpan.FromMilliseconds(30), async () => { if (++ticks == 2) throw new InvalidOperationException("tick failed"); });
             task.PerformActionNow();
             Assert.Equal(1, ticks);
 
@@ -90,7 +110,7 @@ namespace PeldeVik.Tests
             var retrieved = 0;
             var context = new CacheKey("stations", Guid.NewGuid());
             var manager = new SelectionManager<string>(() => context,
-                () => { retrieved++; return Task.FromResult<IEnumerable<string>>(new[] { "Dock 1", "Dock 2" }); })
+                () => Task.FromResult<IEnumerable<string>>(++retrieved < 3 ? new[] { "Dock 1", "Dock 2" } : new[] { "Dock 2", "Dock 3", "Dock 2" }))
                 .SetItemSelector(items => items.Last());
             await manager.Initialize();
             Assert.Equal(new[] { "Dock 1", "Dock 2" }, manager.ListItems);
@@ -100,6 +120,10 @@ namespace PeldeVik.Tests
             Assert.Equal(1, retrieved);
             await manager.Initialize(true);
             Assert.Equal(2, retrieved);
+
+            // A later retrieval that lists one item twice is listed as it came
+            await manager.Initialize(true);
+            Assert.Equal(new[] { "Dock 2", "Dock 3", "Dock 2" }, manager.ListItems);
         }
 
         [Fact]
@@ -120,6 +144,31 @@ namespace PeldeVik.Tests
         }
 
         [Fact]
+        public async Task WebApiBase_RenewsATokenInItsLastSecondsAtOnce()
+        {
+            var port = HandHeld.FreePort();
+            using var tokenServer = new HttpListener();
+            tokenServer.Prefixes.Add($"http://localhost:{port}/");
+            tokenServer.Start();
+            var issued = 0;
+            _ = Task.Run(async () =>
+            {
+                while (tokenServer.IsListening)
+                {
+                    var request = await tokenServer.GetContextAsync();
+                    await request.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes($"{{\"token\":\"t{++issued}\",\"expires\":3}}"));
+                    request.Response.Close();
+                }
+            });
+
+            var client = new CommHubClient(new HubConfiguration("http://localhost:" + port, "example-client", Guid.NewGuid().ToString()), null);
+            Assert.Equal("t1", (await client.GetAccessToken(default)).token);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            Assert.Equal("t2", (await client.GetAccessToken(default)).token);
+            Assert.True(clock.ElapsedMilliseconds < 2000, $"took {clock.ElapsedMilliseconds} ms");
+        }
+
+        [Fact]
         public async Task CommHub_ServerAnswersTheClientsCommand_AndTheHubRefusesAWrongSecretAndAnUnknownSubscriber()
         {
             var port = HandHeld.FreePort();
@@ -128,6 +177,8 @@ namespace PeldeVik.Tests
             var hub = "http://localhost:" + port;
 
             Assert.Equal("success: True\nfrom: example-server\nresponse: Echo: HELLO HUB", await Program.CommHub(hub, "hello hub"));
+            // No text: the server's handler fails and answers with its error's message
+            Assert.StartsWith("success: False\n", await Program.CommHub(hub, null));
 
             var intruder = new CommHubClient(new HubConfiguration(hub, "example-client", "guess"), null);
             Assert.Equal("Failed to Login, Please try again.", (await Assert.ThrowsAsync<Exception>(() => intruder.Send("example-server", "hi"))).Message);

@@ -42,10 +42,13 @@ namespace PeldeVik.Tests
             var first = new NavProbeViewModel();
             var second = new OtherProbeViewModel();
 
-            await navigation.PresentAsNavigatableMainPage(first);
+            await navigation.PresentAsNavigatableMainPage(first, false);
             var navPage = Assert.IsType<NavigationPage>(Application.Current.MainPage);
             Assert.IsType<NavProbeView>(navPage.CurrentPage);
             Assert.Same(first, navPage.CurrentPage.BindingContext);
+            Assert.False(NavigationPage.GetHasNavigationBar(navPage.CurrentPage));
+            await navigation.SetNavigationBarVisibility(true);
+            Assert.True(NavigationPage.GetHasNavigationBar(navPage.CurrentPage));
 
             await navigation.NavigateTo(second);
             Assert.Same(second, navigation.GetCurrentPage().BindingContext);
@@ -53,7 +56,7 @@ namespace PeldeVik.Tests
 
             await navigation.NavigateBack();
             Assert.Same(first, navigation.GetCurrentPage().BindingContext);
-            Assert.NotEqual(0, second.Dismissed);
+            Assert.Equal(1, second.Dismissed);
             Assert.Equal(0, first.Dismissed);
         }
 
@@ -75,6 +78,31 @@ namespace PeldeVik.Tests
             outer.CancelSpinner();
             await WaitUntil(() => !manager["FullPage"].IsBusy);
             Assert.False(manager["Other"].IsBusy);
+
+            // Work that still reports its progress after its spinner was cancelled
+            var context = new SpinnerContext(new BusyHelper(manager, "FullPage", "Printing"));
+            context.Cancel();
+            context.SetDisplayText("Printed", false);
+        }
+
+        [Fact]
+        public void NumericEntry_KeepsTheValueWithinItsLimits_WithOnlyAMinimumSet()
+        {
+            var entry = new LanvaTro.Common.XamarinForms.Controls.NumericEntry { Minimum = 5, StringFormat = "F0" };
+            entry.Value = 3;
+            Assert.Equal(5, entry.Value);
+            entry.Value = 12;
+            Assert.Equal(12, entry.Value);
+        }
+
+        [Fact]
+        public async Task MobileDialogService_ConfirmsWithTheAlertsOkButton()
+        {
+            await using var device = await HandHeld.StartAsync();
+            var display = DependencyService.Resolve<LanvaTro.Common.UserInteraction.IUserDisplayService>();
+            var sure = Task.Run(() => display.AreYouSure(null, "Undo the move?"));
+            Assert.Equal("Undo the move?", (await device.Answer("OK")).Message);
+            Assert.True(await sure);
         }
 
         [Fact]

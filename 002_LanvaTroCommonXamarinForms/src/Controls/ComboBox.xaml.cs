@@ -189,7 +189,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
                         // SelectedItem is set first so bindings see the new item; the event fires
                         // only after the popup is closed.
                         this.SelectedItem = item;
-                        this.uxEntry.Text = pi.GetValue(item).ToString();
+                        this.uxEntry.Text = pi.GetValue(item)?.ToString();
                         await ClosePopup();
                         this.OnSelectedItemChanged?.Invoke(this, new ObjectChangedEventArgs(item));
                     };
@@ -201,7 +201,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
                 {
                     var label = new Label()
                     {
-                        Text = pi.GetValue(item).ToString(),
+                        Text = pi.GetValue(item)?.ToString(),
                         BackgroundColor = Color.Transparent,
                         FontSize = this.ItemFontSize,
                         MinimumHeightRequest = 35,
@@ -214,7 +214,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
                     tap.Tapped += async (sender, e) =>
                     {
                         this.SelectedItem = item;
-                        this.uxEntry.Text = pi.GetValue(item).ToString();
+                        this.uxEntry.Text = pi.GetValue(item)?.ToString();
                         await ClosePopup();
                         this.OnSelectedItemChanged?.Invoke(this, new ObjectChangedEventArgs(item));
                     };
@@ -360,7 +360,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
                 {
                     var propName = (string)editor.GetValue(DisplayPropertyProperty);
                     var pi = newValue.GetType().GetProperty(propName);
-                    uxEntry.Text = pi.GetValue(newValue).ToString();
+                    uxEntry.Text = pi.GetValue(newValue)?.ToString();
                 }
             }
         }
@@ -382,12 +382,19 @@ namespace LanvaTro.Common.XamarinForms.Controls
         (double, double) GetScreenCoordinates(View view)
         {
             // Sums X and Y up the parent chain to get a position relative to the page; a
-            // ContentView adds its top padding unless it is -1.
+            // ContentView adds its top padding unless it is -1, and a ScrollView takes off how far
+            // it is scrolled.
             var x = view.X;
             var y = view.Y;
 
             if (view is ContentView contentView)
                 y += contentView.Padding.Top != -1 ? contentView.Padding.Top : 0;
+
+            if (view is ScrollView scrollView)
+            {
+                x -= scrollView.ScrollX;
+                y -= scrollView.ScrollY;
+            }
 
             // Recursion adds each parent's offset: a child at y 10 inside a parent at y 40 yields
             // 50.

@@ -272,7 +272,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
 			defaultValue: 14d);
 
 		public static readonly BindableProperty TitleProperty = BindableProperty.CreateAttached(
-			nameof(TitleProperty),
+			nameof(Title),
 			typeof(string),
 			typeof(InputWrapper),
 			null);

@@ -102,7 +102,8 @@ namespace LanvaTro.Common.XamarinForms.Controls
         }
 
         /// <summary>
-        /// Returns min when inValue is below it, max when above it, and inValue otherwise.
+        /// Returns min when inValue is below it, max when above it, and inValue otherwise; a max
+        /// below min (only Minimum set) sets no upper limit.
         /// </summary>
         private static double GetValueAdjustedForMinMax(double inValue, double min, double max)
         {
@@ -112,7 +113,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
             if (inValue < min)
                 return min;
 
-            if (inValue > max)
+            if (inValue > max && max >= min)
                 return max;
 
             return inValue;

@@ -15,13 +15,7 @@ namespace LanvaTro.Common.XamarinForms.Models
             get
             {
                 // Keys are never removed, so a model lasts as long as the manager.
-                if (_models.ContainsKey(key))
-                {
-                    return _models[key];
-                }
-                var value = new BusyModel();
-                _models[key] = value;
-                return value;
+                return _models.GetOrAdd(key, _ => new BusyModel());
             }
         }
     }

@@ -48,8 +48,8 @@ namespace LanvaTro.Common.XamarinForms.Models
         public void SetDisplayText(string text, bool showCancelButton)
         {
             Console.WriteLine($"Inside SetDisplayText. Is _busyHelper null: {_busyHelper == null}");
-            // Marks the activity Running while replacing its text.
-            _busyHelper.SetText(text, ActivityState.Running, 0, showCancelButton);
+            // Marks the activity Running while replacing its text; once cancelled there is no helper to update.
+            _busyHelper?.SetText(text, ActivityState.Running, 0, showCancelButton);
         }
     }
 }

@@ -27,9 +27,9 @@ namespace LanvaTro.Common.XamarinForms.Services
         }
 
         /// <summary>
-        /// Blocks on the prompt's task and returns true only when the returned string equals "OK".
+        /// Blocks on the alert's task and returns true only when its OK button is chosen.
         /// </summary>
-        bool IUserDisplayService.AreYouSure(object parentViewModel, string message) => DisplayPromptAsync(_translationService.Translate("Are you sure?"), message, "OK","Cancel").Result == "OK";
+        bool IUserDisplayService.AreYouSure(object parentViewModel, string message) => DisplayAlert(_translationService.Translate("Are you sure?"), message, _translationService.Translate("OK"), _translationService.Translate("Cancel")).Result;
 
         /// <summary>
         /// Falls back to the exception's message when Message is null, and does not await the

@@ -2,8 +2,8 @@
  * Navigates between pages starting from view models. Each navigation asks IViewLocator for a page
  * bound to the given view model and awaits BeforeFirstShown before the page appears.
  * AfterDismissed is called on view models whose pages leave the screen. When a NavigationPage
- * becomes the main page, NavPagePopRequested is attached so that back-button pops also notify the
- * leaving view model. The handler is detached from the old NavigationPage whenever the main page
+ * becomes the main page, NavPagePopRequested is attached so that its pops, NavigateBack's and the
+ * back button's, notify the leaving view model. The handler is detached from the old NavigationPage whenever the main page
  * is replaced.
  */
 using System.Linq;
@@ -44,11 +44,9 @@ namespace LanvaTro.Common.XamarinForms.Services
         }
         public async Task NavigateBack()
         {
-            // The top view model is captured before the pop because it is no longer on the stack
-            // afterwards. Its AfterDismissed is not awaited.
-            var dismissing = Navigator.NavigationStack.Last().BindingContext as IViewModelBase;
+            // The pop raises PopRequested, whose handler (NavPagePopRequested) calls the leaving
+            // view model's AfterDismissed, once, as for the back button.
             await Navigator.PopAsync();
-            dismissing?.AfterDismissed();
         }
 
         public async Task NavigateBackToRoot()
@@ -99,9 +97,8 @@ namespace LanvaTro.Common.XamarinForms.Services
             await viewModel.BeforeFirstShown();
             newNavigationPage.PopRequested += NavPagePopRequested;
             Application.Current.MainPage = newNavigationPage;
-            // Applied after assignment, because it targets whatever Application.Current.MainPage
-            // now holds.
-            NavigationPage.SetHasNavigationBar(Application.Current.MainPage, showNavigationBar);
+            // Set on the page shown, which is where the NavigationPage reads it.
+            NavigationPage.SetHasNavigationBar(page, showNavigationBar);
             await Task.WhenAll(viewModelsToDismiss.Select(x => x.AfterDismissed()));
         }
 
@@ -115,9 +112,9 @@ namespace LanvaTro.Common.XamarinForms.Services
         public Task SetNavigationBarVisibility(bool visible)
         {
             // Does nothing unless the main page is a NavigationPage.
-            if (Application.Current.MainPage is NavigationPage)
+            if (Application.Current.MainPage is NavigationPage navPage)
             {
-                NavigationPage.SetHasNavigationBar(Application.Current.MainPage, visible);
+                NavigationPage.SetHasNavigationBar(navPage.CurrentPage, visible);
             }
             return Task.CompletedTask;
         }

@@ -1,6 +1,6 @@
 /*
- * Trigger action that starts two unawaited two-second fades on the frame, first toward 0.1 opacity
- * and then back toward full opacity.
+ * Trigger action that fades the frame over two seconds toward 0.1 opacity and, once that is done,
+ * back toward full opacity.
  */
 using Xamarin.Forms;
 
@@ -8,10 +8,10 @@ namespace LanvaTro.Common.XamarinForms.Triggers
 {
     public class FrameTappedTriggerAction : TriggerAction<Frame>
     {
-        protected override void Invoke(Frame frame)
+        protected override async void Invoke(Frame frame)
         {
-            frame.FadeTo(0.1, 2000);
-            frame.FadeTo(1, 2000);
+            await frame.FadeTo(0.1, 2000);
+            await frame.FadeTo(1, 2000);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xamarin.Forms;
 
 namespace PeldeVik.HandHeld.Zebra.Models
@@ -29,7 +30,7 @@ namespace PeldeVik.HandHeld.Zebra.Models
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
-            if (((ScanAction)item).TxnOptions[0] == TxnAction.UnReceiveBin)
+            if (((ScanAction)item).TxnOptions.FirstOrDefault() == TxnAction.UnReceiveBin)
                 return ReceiveBinActionView;
 
             return ScanActionView;

@@ -16,8 +16,8 @@ namespace PeldeVik.HandHeld.Zebra.Models
         {
 
         }
-        public ScanAction ScanAction { get; }
-        public TxnAction TxnAction { get; }
+        public ScanAction ScanAction { get; set; }
+        public TxnAction TxnAction { get; set; }
         public SerializableDictionary<string, string> Parameters { get; set; } = new SerializableDictionary<string, string>();
         public bool IsError { get; set; }
         public string ErrorText { get; set; }

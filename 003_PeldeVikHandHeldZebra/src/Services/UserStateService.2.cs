@@ -107,6 +107,8 @@ namespace PeldeVik.HandHeld.Zebra.Services
                             null, UsersCompanies.Select(x => x.Name).ToArray());
 
                         SelectedCompanyId = UsersCompanies.FirstOrDefault(x => x.Name == choice)?.Id;
+                        if (SelectedCompanyId.IsNullOrEmpty())
+                            return false;
                     }
 
                     var UsersShipStations = await _execBroker.TryBackgroundExecute(() =>

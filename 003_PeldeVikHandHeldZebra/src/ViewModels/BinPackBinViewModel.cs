@@ -163,7 +163,8 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
         public Task Reset()
         {
             _userStateService.BumpLastActive();
-            _callingViewModel.TriggerReset = true;
+            if (_callingViewModel != null)
+                _callingViewModel.TriggerReset = true;
             _navigationService.NavigateBack();
             return Task.CompletedTask;
         }

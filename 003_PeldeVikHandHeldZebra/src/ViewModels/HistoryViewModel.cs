@@ -81,6 +81,12 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
                 spinner = null;
                 Trace.WriteLine("Calling UseWiFiConnectivitySpinner");
                 spinner = await UseWiFiConnectivitySpinner("FullPage", eventData.DisplayText, eventData.TokenSource);
+                // A page dismissed while the spinner was being made does not keep it
+                if (_isDismissed)
+                {
+                    spinner.Dispose();
+                    spinner = null;
+                }
 
             }
             else
@@ -112,7 +118,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
         public Task HandleEvent(ScanActionRemoveEvent eventData)
         {
             _stateService.BumpLastActive();
-            _historyActions.Remove(eventData.ScanAction);
+            _historyActions?.Remove(eventData.ScanAction);
             return Task.CompletedTask;
 
         }

@@ -129,6 +129,12 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
                 spinner = null;
                 Trace.WriteLine($"Calling UseWiFiConnectivitySpinner");
                 spinner = await UseWiFiConnectivitySpinner("FullPage", eventData.DisplayText, eventData.TokenSource);
+                // A page dismissed while the spinner was being made does not keep it
+                if (_isDismissed)
+                {
+                    spinner.Dispose();
+                    spinner = null;
+                }
             }
             else
             {
@@ -246,7 +252,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
                         {
                             var slvm = JsonConvert.DeserializeObject<ShipToProductLine>(response.Content.Data
                                 .Where(x => x.Key == $"SOProductLine-{_shipAction.Target}")
-                                .Select(v => v.Value).FirstOrDefault());
+                                .Select(v => v.Value).FirstOrDefault() ?? string.Empty);
                             if (slvm != null)
                             {
                                 ProdLineInfo = $"{slvm.ParentProcessNumber.Trim()}-{slvm.ProductCode.Trim()} \r\nLineNbr:{slvm.LineNumber} \r\nRemainQty:{slvm.RemainingQty:0.##}" ;

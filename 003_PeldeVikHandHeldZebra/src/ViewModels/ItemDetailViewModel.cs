@@ -39,7 +39,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 
 		#region Properties
 
-		public bool ShowDetailPanel => GetAndSubscribeTo(() => TargetDetail).IsNotNull();
+		public bool ShowDetailPanel => GetAndSubscribeTo(() => TargetDetail).IsNotNullOrEmpty();
 
 		public List<TargetDetail> TargetDetail
 		{

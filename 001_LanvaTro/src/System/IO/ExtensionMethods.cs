@@ -41,11 +41,14 @@ namespace System.Data
             {
                 using (var writer = new XmlTextWriter(sw))
                 {
+                    // Written as MyTable; the caller's table keeps its own name
+                    var tableName = table.TableName;
                     table.TableName = "MyTable";
                     writer.Formatting = System.Xml.Formatting.Indented;
                     writer.WriteStartDocument();
                     writer.WriteStartElement("data");
                     ((IXmlSerializable)table).WriteXml(writer);
+                    table.TableName = tableName;
                     writer.WriteEndElement();
                     writer.WriteEndDocument();
                     writer.Flush();

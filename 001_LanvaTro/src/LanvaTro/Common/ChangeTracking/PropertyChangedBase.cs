@@ -154,7 +154,7 @@ namespace LanvaTro.Common.ChangeTracking {
         }
 
         public PropertyChangedBase NotifyPropertiesChanged(params string[] inPropertyNames) {
-            if (inPropertyNames.IsNotNull()) {
+            if (inPropertyNames.IsNotNull() && inPropertyNames.Any()) {
                 inPropertyNames.ToList().ForEach(x => { NotifyOfPropertyChanged(x); });
             } else {
                 GetType().GetProperties().ToList().ForEach(x => { NotifyOfPropertyChanged(x.Name); });
@@ -195,6 +195,7 @@ namespace LanvaTro.Common.ChangeTracking {
                 string last = _changedProperties.Pop();
                 if (_propertyState.TryGetValue(last, out PropertyValueState val)) {
                     val.Undo();
+                    NotifyOfPropertyChanged(last);
                 }
             }
         }
@@ -459,24 +460,34 @@ namespace LanvaTro.Common.ChangeTracking {
 
         protected virtual PropertyChangedBase set(dynamic value, [CallerMemberName] string propertyName = null) {
             if (_propertyState.TryGetValue(propertyName, out PropertyValueState val)) {
+                int recorded = val.ValueHistory.Count;
                 val.Value = value;
+                // An unchanged value records nothing, so there is no change for UndoLastChange to take back
+                if (val.ValueHistory.Count > recorded) {
+                    _changedProperties.Push(propertyName);
+                }
             } else {
                 _propertyState[propertyName] = new PropertyValueState(propertyName, value);
+                _changedProperties.Push(propertyName);
             }
 
-            _changedProperties.Push(propertyName);
             OnPropertyChanged(propertyName);
             return this;
         }
 
         protected virtual PropertyChangedBase set_WithoutNotify(dynamic value, [CallerMemberName] string propertyName = null) {
             if (_propertyState.TryGetValue(propertyName, out PropertyValueState val)) {
+                int recorded = val.ValueHistory.Count;
                 val.Value = value;
+                // An unchanged value records nothing, so there is no change for UndoLastChange to take back
+                if (val.ValueHistory.Count > recorded) {
+                    _changedProperties.Push(propertyName);
+                }
             } else {
                 _propertyState[propertyName] = new PropertyValueState(propertyName, value);
+                _changedProperties.Push(propertyName);
             }
 
-            _changedProperties.Push(propertyName);
             return this;
         }
 

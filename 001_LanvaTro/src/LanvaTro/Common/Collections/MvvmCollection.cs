@@ -114,9 +114,11 @@ namespace LanvaTro.Common.Collections
             {
                 CheckReentrancy();
 
+                var position = 0;
                 foreach (var item in inItems)
                 {
-                    if (!Items.Any(x => equality(x, item)))
+                    // An item is added while the collection holds no more items equal to it than the incoming list has before it
+                    if (Items.Count(x => equality(x, item)) <= inItems.Take(position++).Count(x => equality(x, item)))
                     {
                         Add(item);
                         continue;
@@ -142,7 +144,7 @@ namespace LanvaTro.Common.Collections
                     Items.RemoveAt(index);
                     Items.Add(curItem);
 
-                    int indexOf = Items.IndexOf(Items.First(x => equality(x, newItem)));
+                    int indexOf = Items.ToList().FindIndex(index, x => equality(x, newItem));
 
                     var objectMove = Items[indexOf];
                     Items.RemoveAt(indexOf);

@@ -11,13 +11,14 @@ namespace LanvaTro.Common.Encryption
 	/// </summary>
 	public class DESCryptography
 	{
-		private const string stringKey = "CHANGE_ME_16CHAR"; //16 characters
+		/// <summary>
+		/// The key of the one-argument Encrypt and Decrypt, set by the caller from its own configuration; there is no built-in key.
+		/// </summary>
 		public static string SecretKey
 		{
 			get
 			{
-				if (string.IsNullOrEmpty(_secretKey)) return stringKey;
-				else return _secretKey;
+				return _secretKey;
 			}
 			set
 			{
@@ -26,17 +27,16 @@ namespace LanvaTro.Common.Encryption
 		}
 
 		private static byte[] IV = { 0x26, 0x37, 0xCE, 0x30, 0x1C, 0x40, 0x14, 0x10 };
-		private static byte[] key = { };
 		static string _secretKey = null;
 
 		/// <summary>
-		/// Decrypts a text (generally it is a password) using encrypt/decrypt default key (must be the same as encrypt)
+		/// Decrypts a text (generally it is a password) using the SecretKey (must be the same as encrypt)
 		/// </summary>
 		/// <param name="text">Encrypted text</param>
-		/// <returns></returns>
+		/// <returns>The text, or null if it fails</returns>
 		public static string Decrypt(string text)
 		{
-			return Decrypt(text, stringKey);
+			return Decrypt(text, SecretKey);
 		}
 
 		/// <summary>
@@ -44,12 +44,12 @@ namespace LanvaTro.Common.Encryption
 		/// </summary>
 		/// <param name="text">Encrypted text</param>
 		/// <param name="pSecret">encrypt/decrypt password</param>
-		/// <returns></returns>
+		/// <returns>The text, or null if it fails (a wrong or short secret, or a corrupt text)</returns>
 		public static string Decrypt(string text, string pSecret)
 		{
 			try
 			{
-				key = System.Text.Encoding.UTF8.GetBytes(pSecret.Substring(0, 8));
+				var key = System.Text.Encoding.UTF8.GetBytes(pSecret.Substring(0, 8));
 
 				DESCryptoServiceProvider crypto = new DESCryptoServiceProvider();
 
@@ -66,7 +66,7 @@ namespace LanvaTro.Common.Encryption
 			}
 			catch (Exception)
 			{
-				return string.Empty;
+				return null;
 			}
 		}
 
@@ -96,13 +96,13 @@ namespace LanvaTro.Common.Encryption
 
 
 		/// <summary>
-		/// Encrpyt a string using encrypt/decrypt default key
+		/// Encrpyt a string using the SecretKey
 		/// </summary>
 		/// <param name="text">Text to be encrypted</param>
-		/// <returns></returns>
+		/// <returns>The encrypted text, or null if it fails</returns>
 		public static string Encrypt(string text)
 		{
-			return Encrypt(text, stringKey);
+			return Encrypt(text, SecretKey);
 		}
 
 		/// <summary>
@@ -110,13 +110,13 @@ namespace LanvaTro.Common.Encryption
 		/// </summary>
 		/// <param name="text">Text to be encrypted</param>
 		/// <param name="pSecret">encrypt/decrypt password</param>
-		/// <returns></returns>
+		/// <returns>The encrypted text, or null if it fails (a secret shorter than 8 characters, or no text)</returns>
 		public static string Encrypt(string text, string pSecret)
 		{
 			try
 			{
 
-				key = System.Text.Encoding.UTF8.GetBytes(pSecret.Substring(0, 8));
+				var key = System.Text.Encoding.UTF8.GetBytes(pSecret.Substring(0, 8));
 
 				DESCryptoServiceProvider crypto = new DESCryptoServiceProvider();
 
@@ -133,7 +133,7 @@ namespace LanvaTro.Common.Encryption
 			}
 			catch (Exception)
 			{
-				return string.Empty;
+				return null;
 			}
 		}
 

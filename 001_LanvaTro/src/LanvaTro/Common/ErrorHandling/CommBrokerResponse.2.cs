@@ -30,7 +30,7 @@ namespace LanvaTro.Common.ErrorHandling
         #region public methods
         public CommBrokerResponse<RespType> DisplayErrorToUser(object parentViewModel, Func<Exception, string> getMessage)
         {
-            return DisplayErrorToUser(parentViewModel, getMessage.Invoke(Exception));
+            return IsError ? DisplayErrorToUser(parentViewModel, getMessage.Invoke(Exception)) : this;
         }
         public CommBrokerResponse<RespType> DisplayErrorToUser(object parentViewModel, string message = null)
         {

@@ -31,7 +31,7 @@ namespace LanvaTro.Common.ErrorHandling
 
         public CommBrokerResponse DisplayErrorToUser(object parentViewModel, Func<Exception, string> getMessage)
         {
-            return DisplayErrorToUser(parentViewModel, getMessage.Invoke(Exception));
+            return IsError ? DisplayErrorToUser(parentViewModel, getMessage.Invoke(Exception)) : this;
         }
 
         public CommBrokerResponse DisplayErrorToUser(object parentViewModel, string message = null)

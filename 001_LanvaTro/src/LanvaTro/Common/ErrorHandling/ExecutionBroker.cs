@@ -67,7 +67,7 @@ namespace LanvaTro.Common.ErrorHandling
                     return Task.FromResult(GetCancelledResponse());
                 }
 
-                return TryExecute(action, onErrorCustomHandler, allowUserPrompts);
+                return TryExecute(action, onErrorCustomHandler, allowUserPrompts, cToken);
             }
 
             return Task.FromResult(new CommBrokerResponse(DisplayErrorService, false, null, false));
@@ -104,7 +104,7 @@ namespace LanvaTro.Common.ErrorHandling
                     return Task.FromResult(GetCancelledResponse());
                 }
 
-                return TryExecute(action, attemptRetryCount, onErrorCustomHandler, allowUserPrompts);
+                return TryExecute(action, attemptRetryCount, onErrorCustomHandler, allowUserPrompts, cToken);
             }
 
             return Task.FromResult(new CommBrokerResponse(DisplayErrorService, false, null, false));
@@ -264,7 +264,7 @@ namespace LanvaTro.Common.ErrorHandling
                             throw;
                         }
 
-                        Logger.LogInformation("Execution Failed, retrying.  MSG: " + ex.Message, ex);
+                        Logger.LogInformation(ex, "Execution Failed, retrying.  MSG: " + ex.Message);
                     }
                 }
 
@@ -308,7 +308,7 @@ namespace LanvaTro.Common.ErrorHandling
 
                     using (new SystemMetrics( methodName: action.Method.Name ?? "", logger: Logger))
                     {
-                        var isOnline = await (_networkConnectivity?.PerformConnectivityCheck(allowUserPrompts) ??
+                        var isOnline = await (_networkConnectivity?.PerformConnectivityCheck(allowUserPrompts, cToken) ??
                                               Task.FromResult(true));
 
 
@@ -376,7 +376,7 @@ namespace LanvaTro.Common.ErrorHandling
 
                         using (new SystemMetrics( methodName: action.Method.Name ?? "", logger: Logger))
                         {
-                            var isOnline = await (_networkConnectivity?.PerformConnectivityCheck(allowUserPrompts) ??
+                            var isOnline = await (_networkConnectivity?.PerformConnectivityCheck(allowUserPrompts, cToken) ??
                                                   Task.FromResult(true));
 
 

@@ -34,7 +34,8 @@ namespace LanvaTro.Common.ErrorHandling
 			var task = base.AreYouSureTryExecute<T>(parentViewModel, message, action, onErrorCustomHandler, allowUserPrompts, cToken);
 			_responseTasks.Add(task);
 			var response = await task;
-			_responses.Add(response);
+			// The base runs the action through TryExecute, which has recorded the response already, unless it was cancelled before it ran
+			if (!_responses.Contains(response)) _responses.Add(response);
 			return response;
 		}
 
@@ -43,7 +44,7 @@ namespace LanvaTro.Common.ErrorHandling
 			var task = base.AreYouSureTryExecute(parentViewModel, message, action, attemptRetryCount, onErrorCustomHandler, allowUserPrompts, cToken);
 			_responseTasks.Add(task);
 			var response = await task;
-			_responses.Add(response);
+			if (!_responses.Contains(response)) _responses.Add(response);
 			return response;
 		}
 

@@ -133,12 +133,12 @@ namespace LanvaTro.Common.MVVM
 
         bool ICommand.CanExecute(object parameter)
         {
-            return CanExecute((TParam)parameter);
+            return CanExecute((TParam)(parameter ?? default(TParam)));
         }
 
         void ICommand.Execute(object parameter)
         {
-            ExecuteAsync((TParam)parameter).FireAndForgetSafeAsync(_errorHandler);
+            ExecuteAsync((TParam)(parameter ?? default(TParam))).FireAndForgetSafeAsync(_errorHandler);
         }
 
         #endregion ICommand

@@ -81,6 +81,7 @@ namespace LanvaTro.Common.Models
         {
             lock (KeyValuePairs)
             {
+                _addOrRemoved = true;
                 KeyValuePairs.Clear();
             }
         }

@@ -82,9 +82,9 @@ namespace LanvaTro.Common.Tasks
 
         #region Event Handlers
 
-        private async void _timer_Elapsed(object sender, ElapsedEventArgs e)
+        private void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            await _action();
+            _action().FireAndForgetSafeAsync();
         }
 
         #endregion Event Handlers

@@ -117,6 +117,8 @@ namespace LanvaTro.Common.Validation
 			if (disposing)
 			{
 				_handle.Dispose();
+				foreach (var binding in Bindings)
+					binding.TargetObj.PropertyChanged -= TargetObj_PropertyChanged;
 			}
 
 			_disposed = true;

@@ -33,15 +33,25 @@ namespace LanvaTro.Common.Validation
 
         public void ClearRules()
         {
-            _rules.Clear();
+            List<PropertyValidationRule> cleared;
+            lock (_rules)
+            {
+                cleared = _rules.ToList();
+                _rules.Clear();
+            }
+
+            cleared.SelectMany(r => r.Bindings.Where(x => x.TargetObj == this).SelectMany(x => x.ValidationProperties)).Distinct().ToList()
+                   .ForEach(x => ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(x)));
         }
 
         public IEnumerable GetErrors(string propertyName)
         {
-            var rules = _rules.Where(x => x.IsError 
+            lock (_rules)
+            {
+                return _rules.Where(x => x.IsError 
                                      && x.Bindings.SelectMany(b => b.ValidationProperties).Distinct().Contains(propertyName))
-                             .Select(x => x.ErrorText);
-            return rules;
+                             .Select(x => x.ErrorText).ToList();
+            }
         }
 
         public string GetAllErrors()

@@ -16,10 +16,9 @@ namespace LanvaTro.Common.Web
 
         public static async Task EnsureSuccessfulResponse(this HttpResponseMessage response, Func<Task<Exception>> OnException)
         {
-            var t = OnException();
             if (!response.IsSuccessStatusCode)
             {
-                throw await t;
+                throw await OnException();
             }
         }
     }

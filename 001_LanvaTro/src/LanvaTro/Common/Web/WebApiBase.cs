@@ -135,8 +135,6 @@ namespace LanvaTro.Common.Web
                 _tokens.TryGetValue(cacheKey, out token);
                 if (token == null || token.IsExpiring)
                 {
-                    SpinWait.SpinUntil(() => token?.IsExpired ?? true);
-
                     if(token != null && !_tokens.TryRemove(cacheKey, out var _))
                         throw new Exception("Failed to remove the old token from the dictionary");
 

@@ -28,7 +28,7 @@ namespace LanvaTro.Common.CommHub.Client
 			{
 				IsSuccess = result.IsSuccess,
 				Id = result.Id,
-				Response = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(result.Response),
+				Response = result.IsSuccess ? Newtonsoft.Json.JsonConvert.DeserializeObject<T>(result.Response) : default,
 				To = result.To
 			};
 		}

@@ -17,7 +17,7 @@ namespace LanvaTro.Common.CommHub.Client
         private CancellationTokenSource _ListenerTokenSource;
         private Task _listenLoop;
         private AutoResetEvent _newMessages = new AutoResetEvent(false);
-        private Queue<IMessage> _messages = new Queue<IMessage>();
+        private ConcurrentQueue<IMessage> _messages = new ConcurrentQueue<IMessage>();
         private TaskFactory _lowPriorityTaskFactory;
         private Task _processingLoop;
         private ConcurrentExclusiveSchedulerPair _scheduler;
@@ -130,9 +130,8 @@ namespace LanvaTro.Common.CommHub.Client
                 while (true)
                 {
                     _newMessages.WaitOne();
-                    while (_messages.Any())
+                    while (_messages.TryDequeue(out var msg))
                     {
-                        var msg = _messages.Dequeue();
 
                         _lowPriorityTaskFactory.StartNew(async () =>
                         {
@@ -154,7 +153,7 @@ namespace LanvaTro.Common.CommHub.Client
                             }
                             catch (Exception e)
                             {
-                                _logger?.LogError($"Failed to response to message " + msg.Id, e);
+                                _logger?.LogError(e, "Failed to response to message " + msg.Id);
                             }
                         });
                     }

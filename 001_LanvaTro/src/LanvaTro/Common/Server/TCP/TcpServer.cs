@@ -80,7 +80,7 @@ namespace LanvaTro.Common.Server.TCP
             }
             catch (Exception ex)
             {
-                _logger.LogError("Failed to set one or more TCP Options", ex);
+                _logger.LogError(ex, "Failed to set one or more TCP Options");
             }
         }
 
@@ -116,7 +116,7 @@ namespace LanvaTro.Common.Server.TCP
                         }
                         catch (Exception ex)
                         {
-                            _logger.LogError("Caught Exception while listening for connections.", ex);
+                            _logger.LogError(ex, "Caught Exception while listening for connections.");
                         }
                     }
                 }
@@ -127,7 +127,7 @@ namespace LanvaTro.Common.Server.TCP
                 catch (Exception ex)
                 {
                     if(_stopping == false)
-                        _logger.LogError("Failed to listen for connections.", ex);
+                        _logger.LogError(ex, "Failed to listen for connections.");
                     return;
                 }
                 finally
@@ -153,7 +153,7 @@ namespace LanvaTro.Common.Server.TCP
             }
             catch (Exception ex)
             {
-                _logger.LogError("Failed to accept connection for socket", ex);
+                _logger.LogError(ex, "Failed to accept connection for socket");
                 return;
             }
             finally
@@ -176,8 +176,8 @@ namespace LanvaTro.Common.Server.TCP
             {
                 _logger.LogInformation("Creating " + typeof(THandler).ToString());
                 var h = new THandler();
-                var re = new ManualResetEvent(false);
-                var ts = new CancellationTokenSource();
+                using var re = new ManualResetEvent(false);
+                using var ts = new CancellationTokenSource();
                 var sw = new Stopwatch();
 
                 sw.Start();
@@ -222,11 +222,11 @@ namespace LanvaTro.Common.Server.TCP
             }
             catch (System.Reflection.TargetInvocationException tex)
             {
-                _logger.LogError("TargetInvocationException caught", tex.InnerException);
+                _logger.LogError(tex.InnerException, "TargetInvocationException caught");
             }
             catch (Exception ex)
             {
-                _logger.LogError("Failed to process data for the socket connection", ex);
+                _logger.LogError(ex, "Failed to process data for the socket connection");
             }
             finally
             {
