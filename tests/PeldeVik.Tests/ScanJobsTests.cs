@@ -61,6 +61,9 @@ namespace PeldeVik.Tests
             ScanAction[] Cards() => Android.Launcher.Launcher.Descendants(device.Page).OfType<PeldeVik.HandHeld.Zebra.Controls.ScanActionView>().Select(v => (ScanAction)v.BindingContext).ToArray();
             var moved = Assert.Single(await device.Until(() => Cards().Length > 0 ? Cards() : null, "the history"));
             Assert.Equal(("TAG-0001", "LOC-B1", TargetType.Location), (moved.ItemScan, moved.Target, moved.TargetType));
+            // An action that offers no undo gets the plain card too
+            var cardSelector = (DataTemplateSelector)Application.Current.Resources["templateCardSelector"];
+            Assert.Same(Application.Current.Resources["ScanActionView"], cardSelector.SelectTemplate(new ScanAction(), null));
 
             await device.Tap("Undo Move");
             Assert.Equal("Undo Move was successfull!", (await device.Answer("Ok")).Message);
