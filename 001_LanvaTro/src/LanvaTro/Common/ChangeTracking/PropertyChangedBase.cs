@@ -459,18 +459,7 @@ namespace LanvaTro.Common.ChangeTracking {
         }
 
         protected virtual PropertyChangedBase set(dynamic value, [CallerMemberName] string propertyName = null) {
-            if (_propertyState.TryGetValue(propertyName, out PropertyValueState val)) {
-                int recorded = val.ValueHistory.Count;
-                val.Value = value;
-                // An unchanged value records nothing, so there is no change for UndoLastChange to take back
-                if (val.ValueHistory.Count > recorded) {
-                    _changedProperties.Push(propertyName);
-                }
-            } else {
-                _propertyState[propertyName] = new PropertyValueState(propertyName, value);
-                _changedProperties.Push(propertyName);
-            }
-
+            set_WithoutNotify((object)value, propertyName);
             OnPropertyChanged(propertyName);
             return this;
         }

@@ -114,11 +114,13 @@ namespace LanvaTro.Common.Collections
             {
                 CheckReentrancy();
 
-                var position = 0;
+                var earlierItems = new List<T>();
                 foreach (var item in inItems)
                 {
                     // An item is added while the collection holds no more items equal to it than the incoming list has before it
-                    if (Items.Count(x => equality(x, item)) <= inItems.Take(position++).Count(x => equality(x, item)))
+                    var equalEarlier = earlierItems.Count(x => equality(x, item));
+                    earlierItems.Add(item);
+                    if (Items.Count(x => equality(x, item)) <= equalEarlier)
                     {
                         Add(item);
                         continue;

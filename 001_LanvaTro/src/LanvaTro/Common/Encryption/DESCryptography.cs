@@ -14,20 +14,9 @@ namespace LanvaTro.Common.Encryption
 		/// <summary>
 		/// The key of the one-argument Encrypt and Decrypt, set by the caller from its own configuration; there is no built-in key.
 		/// </summary>
-		public static string SecretKey
-		{
-			get
-			{
-				return _secretKey;
-			}
-			set
-			{
-				_secretKey = value;
-			}
-		}
+		public static string SecretKey { get; set; }
 
 		private static byte[] IV = { 0x26, 0x37, 0xCE, 0x30, 0x1C, 0x40, 0x14, 0x10 };
-		static string _secretKey = null;
 
 		/// <summary>
 		/// Decrypts a text (generally it is a password) using the SecretKey (must be the same as encrypt)

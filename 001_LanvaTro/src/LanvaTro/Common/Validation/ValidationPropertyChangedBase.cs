@@ -26,9 +26,14 @@ namespace LanvaTro.Common.Validation
                     _rules.Remove(rule);
             }
 
-            rule.Bindings.Where(x => x.TargetObj == this)
-                         .SelectMany(x => x.ValidationProperties).Distinct().ToList()
-                         .ForEach(x => ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(x)));
+            RaiseErrorsChanged(new[] { rule });
+        }
+
+        private void RaiseErrorsChanged(IEnumerable<PropertyValidationRule> rules)
+        {
+            rules.SelectMany(r => r.Bindings.Where(x => x.TargetObj == this))
+                 .SelectMany(x => x.ValidationProperties).Distinct().ToList()
+                 .ForEach(x => ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(x)));
         }
 
         public void ClearRules()
@@ -40,8 +45,7 @@ namespace LanvaTro.Common.Validation
                 _rules.Clear();
             }
 
-            cleared.SelectMany(r => r.Bindings.Where(x => x.TargetObj == this).SelectMany(x => x.ValidationProperties)).Distinct().ToList()
-                   .ForEach(x => ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(x)));
+            RaiseErrorsChanged(cleared);
         }
 
         public IEnumerable GetErrors(string propertyName)
