@@ -30,12 +30,12 @@ namespace System
                 {
                     try
                     {
-                        var prop2 = inObj.GetType().GetProperty(prop.Name);
-                        if (!prop2.CanWrite) continue;
-                        if (prop2.IsNotNull() && prop2.PropertyType == prop.PropertyType)
+                        var targetProp = inObj.GetType().GetProperty(prop.Name);
+                        if (!targetProp.CanWrite) continue;
+                        if (targetProp.IsNotNull() && targetProp.PropertyType == prop.PropertyType)
                         {
                             var val = prop.GetValue(fromObj);
-                            prop2.SetValue(inObj, val.IsNull() ? val : Convert.ChangeType(val, prop2.PropertyType));
+                            targetProp.SetValue(inObj, val.IsNull() ? val : Convert.ChangeType(val, targetProp.PropertyType));
                         }
                     }
                     catch (Exception)
@@ -52,10 +52,8 @@ namespace System
         }
         public static DateTime ChangeTimeByOffset(this DateTime inDateTime, double offset)
         {
-            var ret = inDateTime;
             var change = DateTimeOffset.Now.Offset.TotalHours + (offset * -1);
-            ret = ret.AddHours(change);
-            return ret;
+            return inDateTime.AddHours(change);
         }
         public static bool ContainsAll<T>(this IEnumerable<T> containingList, IEnumerable<T> lookupList)
         {

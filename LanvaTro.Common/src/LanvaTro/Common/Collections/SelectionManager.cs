@@ -159,15 +159,15 @@ namespace LanvaTro.Common.Collections
 					_errorsChangedEventHandler;
 
 
-				var _propertyChanged =
+				var validationObject =
 					_validationObjectFunc.Invoke() as INotifyPropertyChanged;
-				if (_propertyChanged.IsNotNull())
+				if (validationObject.IsNotNull())
 				{
-					_propertyChanged.PropertyChanged -=
+					validationObject.PropertyChanged -=
 						_propertyChangedEventHandler;
 
 
-					_propertyChanged.PropertyChanged +=
+					validationObject.PropertyChanged +=
 						_propertyChangedEventHandler;
 				}
 			}

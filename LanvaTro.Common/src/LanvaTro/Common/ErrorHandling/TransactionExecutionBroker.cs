@@ -143,7 +143,7 @@ namespace LanvaTro.Common.ErrorHandling
 
 		public override async Task<CommBrokerResponse<T>> TryExecute<T>(Func<Task<T>> action, int attemptRetryCount, Func<Exception, Task> onErrorCustomHandler = null, bool allowUserPrompts = true, CancellationToken cToken = new CancellationToken())
 		{
-			var task = base.TryExecute(action, attemptRetryCount, onErrorCustomHandler, allowUserPrompts, cToken); ;
+			var task = base.TryExecute(action, attemptRetryCount, onErrorCustomHandler, allowUserPrompts, cToken);
 			_responseTasks.Add(task);
 			var response = await task;
 			_responses.Add(response);
@@ -152,7 +152,7 @@ namespace LanvaTro.Common.ErrorHandling
 
 		public override async Task<CommBrokerResponse> TryExecute(Func<Task> action, Func<Exception, Task> onErrorCustomHandler = null, bool allowUserPrompts = true, CancellationToken cToken = new CancellationToken())
 		{
-			var task = base.TryExecute(action, onErrorCustomHandler, allowUserPrompts, cToken); ;
+			var task = base.TryExecute(action, onErrorCustomHandler, allowUserPrompts, cToken);
 			_responseTasks.Add(task);
 			var response = await task;
 			_responses.Add(response);
@@ -161,7 +161,7 @@ namespace LanvaTro.Common.ErrorHandling
 
 		public override async Task<CommBrokerResponse> TryExecute(Func<Task> action, int attemptRetryCount, Func<Exception, Task> onErrorCustomHandler = null, bool allowUserPrompts = true, CancellationToken cToken = new CancellationToken())
 		{
-			var task = base.TryExecute(action, attemptRetryCount, onErrorCustomHandler, allowUserPrompts, cToken); ;
+			var task = base.TryExecute(action, attemptRetryCount, onErrorCustomHandler, allowUserPrompts, cToken);
 			_responseTasks.Add(task);
 			var response = await task;
 			_responses.Add(response);

@@ -22,7 +22,7 @@ namespace LanvaTro.Common.Events
                 var eventType = eventObj.GetType();
 
 
-                Task.WaitAll(GetSubscribers(eventType).Select(x => ExecuteHandleEventForType(x, eventObj)).ToList().ToArray());
+                Task.WaitAll(GetSubscribers(eventType).Select(x => ExecuteHandleEventForType(x, eventObj)).ToArray());
                 Cleanup();
             });
         }
@@ -50,22 +50,22 @@ namespace LanvaTro.Common.Events
 
         public void Subscribe(Object target)
         {
-            var hasType = GetHandleTypes(target.GetType());
+            var handleTypes = GetHandleTypes(target.GetType());
             
 
-            if (hasType.Any() == false)
+            if (handleTypes.Any() == false)
             {
                 return;
             }
 
-            var itemsRegistered = _eventRegistration.Where(x => x.Key.TryGetTarget(out object value) && value == target).Select(x => x.Key).FirstOrDefault();
+            var registeredWeakItem = _eventRegistration.Where(x => x.Key.TryGetTarget(out object value) && value == target).Select(x => x.Key).FirstOrDefault();
             
-            if (itemsRegistered.IsNotNull())
+            if (registeredWeakItem.IsNotNull())
             {
                 return;
             }
 
-            _eventRegistration.TryAdd(new WeakReference<object>(target), hasType);
+            _eventRegistration.TryAdd(new WeakReference<object>(target), handleTypes);
 
 
             Task.Run(() =>
@@ -103,9 +103,9 @@ namespace LanvaTro.Common.Events
 
         protected Task ExecuteHandleEventForType(object subscriber, Object eventObj)
         {
-            var hanleMethods = subscriber.GetType().GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).Where(x => x.Name == "HandleEvent").ToArray();
+            var handleMethods = subscriber.GetType().GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).Where(x => x.Name == "HandleEvent").ToArray();
 
-            foreach (var method in hanleMethods)
+            foreach (var method in handleMethods)
             {
                 if (method.GetParameters().FirstOrDefault().ParameterType == eventObj.GetType())
                 {
@@ -118,10 +118,10 @@ namespace LanvaTro.Common.Events
 
         protected List<Type> GetHandleTypes(Type subscriberType)
         {
-            var hanleMethods = subscriberType.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).Where(x => x.Name == "HandleEvent").ToArray();
+            var handleMethods = subscriberType.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).Where(x => x.Name == "HandleEvent").ToArray();
             var result = new List<Type>();
 
-            foreach(var method in hanleMethods)
+            foreach(var method in handleMethods)
             {
                 result.Add(method.GetParameters().FirstOrDefault().ParameterType);
             }

@@ -20,14 +20,14 @@ namespace LanvaTro.Common.Models
         {
             get
             {
-                var temp = KeyValuePairs.FirstOrDefault(x => x.Key.Equals(key));
+                var pair = KeyValuePairs.FirstOrDefault(x => x.Key.Equals(key));
 
-                if (temp.IsNull())
+                if (pair.IsNull())
                 {
                     throw new Exception($"Value does not exist for {key}");
                 }
 
-                return temp.Value;
+                return pair.Value;
             }
             set
             {
@@ -118,9 +118,7 @@ namespace LanvaTro.Common.Models
         {
             get
             {
-                var result = base.IsDirty || KeyValuePairs.Any(x => x.IsDirty) || _addOrRemoved;
-
-                return result;
+                return base.IsDirty || KeyValuePairs.Any(x => x.IsDirty) || _addOrRemoved;
             }
         }
 
@@ -145,14 +143,14 @@ namespace LanvaTro.Common.Models
         public bool TryGetValue(TKey key, out TValue value)
         {
             value = default;
-            var temp = KeyValuePairs.FirstOrDefault(x => x.Key.Equals(key));
+            var pair = KeyValuePairs.FirstOrDefault(x => x.Key.Equals(key));
 
-            if (temp.IsNull())
+            if (pair.IsNull())
             {
                 return false;
             }
 
-            value = temp.Value;
+            value = pair.Value;
 
             return true;
         }

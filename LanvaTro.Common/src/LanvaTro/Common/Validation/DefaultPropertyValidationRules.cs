@@ -91,9 +91,9 @@ namespace LanvaTro.Common.Validation
 		{
 			try
 			{
-				var _errorState = IsError;
+				var wasError = IsError;
 				IsError = !_validationRule();
-				stateChanged = _errorState != IsError;
+				stateChanged = wasError != IsError;
 			}
 			catch
 			{

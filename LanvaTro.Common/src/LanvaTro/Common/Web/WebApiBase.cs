@@ -59,40 +59,40 @@ namespace LanvaTro.Common.Web
         protected async Task<HttpClient> GetClient(CancellationToken cancellationToken = default, Dictionary<string, string> pSpecificHeaders = null)
         {
             // If IWebApiConfiguration also implements IHttpClientProvider, use the IHttpClientProvider
-            HttpClient _client;
+            HttpClient client;
             if (_config is IHttpClientProvider p)
             {
-                _client = p.GetHttpClient();
+                client = p.GetHttpClient();
             }
             else
             {
-                _client = new HttpClient();
-                _client.DefaultRequestHeaders.Clear();
-                _client.DefaultRequestHeaders.Add("Connection", "close");
-                _client.DefaultRequestHeaders.Add("Accept", "application/json");
+                client = new HttpClient();
+                client.DefaultRequestHeaders.Clear();
+                client.DefaultRequestHeaders.Add("Connection", "close");
+                client.DefaultRequestHeaders.Add("Accept", "application/json");
             }
 
-            _client.DefaultRequestHeaders.Authorization = await GetAuthorizationHeader(cancellationToken);
+            client.DefaultRequestHeaders.Authorization = await GetAuthorizationHeader(cancellationToken);
             
             // Add headers in AdditionalHeadersGlobal
             if (AdditionalHeadersGlobal.Count > 0)
                 foreach (var header in AdditionalHeadersGlobal)
                 {
-                    if (_client.DefaultRequestHeaders.Contains(header.Key))
-                        _client.DefaultRequestHeaders.Remove(header.Key);
-                    _client.DefaultRequestHeaders.Add(header.Key, header.Value);
+                    if (client.DefaultRequestHeaders.Contains(header.Key))
+                        client.DefaultRequestHeaders.Remove(header.Key);
+                    client.DefaultRequestHeaders.Add(header.Key, header.Value);
                 }
             
             //Add headers in pSpecificHeaders
             if (pSpecificHeaders?.Count > 0)
                 foreach (var header in pSpecificHeaders)
                 {
-                    if (_client.DefaultRequestHeaders.Contains(header.Key))
-                        _client.DefaultRequestHeaders.Remove(header.Key);
-                    _client.DefaultRequestHeaders.Add(header.Key, header.Value);
+                    if (client.DefaultRequestHeaders.Contains(header.Key))
+                        client.DefaultRequestHeaders.Remove(header.Key);
+                    client.DefaultRequestHeaders.Add(header.Key, header.Value);
                 }
 
-            return _client;
+            return client;
         }
 
         protected StringContent MakeJsonContent(object content, JsonSerializerSettings settings = null)
@@ -139,31 +139,29 @@ namespace LanvaTro.Common.Web
                         throw new Exception("Failed to remove the old token from the dictionary");
 
                     var externalClient = false;
-                    HttpClient _client;
+                    HttpClient client;
                     
                     if (_config is IHttpClientProvider p)
                     {
-                        _client = p.GetHttpClient();
+                        client = p.GetHttpClient();
                         externalClient = true;
                     }
                     else
                     {
-                        _client = new HttpClient();
-                        _client.DefaultRequestHeaders.Clear();
-                        _client.DefaultRequestHeaders.Add("Connection", "close");
-                        _client.DefaultRequestHeaders.Add("Accept", "application/json");
-                        externalClient = false;
+                        client = new HttpClient();
+                        client.DefaultRequestHeaders.Clear();
+                        client.DefaultRequestHeaders.Add("Connection", "close");
+                        client.DefaultRequestHeaders.Add("Accept", "application/json");
                     }
 
-                    var response = await _client.PostAsync($"{_config.ApiBase.TrimEnd('/')}/token", MakeJsonContent(_config.GetSecurityPayload()), cancellationToken);
+                    var response = await client.PostAsync($"{_config.ApiBase.TrimEnd('/')}/token", MakeJsonContent(_config.GetSecurityPayload()), cancellationToken);
                     if (!response.IsSuccessStatusCode)
                     {
                         var responseText = await response.Content.ReadAsStringAsync();
                         throw new Exception("Failed to Login, Please try again.", new Exception("WebException Response: " + responseText));
                     }
 
-                    var t = await response.DeserializeContent<AccessToken>();
-                    token = t;
+                    token = await response.DeserializeContent<AccessToken>();
                     if(!_tokens.TryAdd(cacheKey, token))
                         throw new Exception("Failed to add the token to the dictionary");
                     _logger?.LogInformation("Successfully Aquired a token");
@@ -173,7 +171,7 @@ namespace LanvaTro.Common.Web
 
                     if (!externalClient)
                     {
-                        _client.Dispose();
+                        client.Dispose();
                     }
                 }
                 

@@ -19,7 +19,6 @@ namespace LanvaTro.Common.CommHub.Client
 			public const string WAIT_FOR_MESSAGES = "Relay/WaitForMessages";
 		}
 
-		const string RELAY_PATH = "Relay";
 		public CommHubClient(ICommHubConfiguration options, ILoggerFactory loggerFactory) : base(options, loggerFactory) { }
 		public async Task<ResponseMessage<T>> SendReceive<T>(string ToSubscriber, int TimeoutSeconds, object message, CancellationToken token = default)
 		{
@@ -28,28 +27,26 @@ namespace LanvaTro.Common.CommHub.Client
 			{
 				IsSuccess = result.IsSuccess,
 				Id = result.Id,
-				Response = result.IsSuccess ? Newtonsoft.Json.JsonConvert.DeserializeObject<T>(result.Response) : default,
+				Response = result.IsSuccess ? JsonConvert.DeserializeObject<T>(result.Response) : default,
 				To = result.To
 			};
 		}
 		public async Task<ResponseMessage> SendReceive(string ToSubscriber, int TimeoutSeconds, object message, CancellationToken token = default)
 		{
-            ResponseMessage responseSend = null;
 			using (var httpClient = await GetClient(token))
 			{
                 var url = $"{_config.ApiBase.TrimEnd('/')}/{ControllerEndpoint.SEND_RECEIVE}?ToSubscriber={ToSubscriber}&TimeoutSeconds={TimeoutSeconds}";
                 var response = await httpClient.PostAsync(url, MakeJsonContent(message), token).ConfigureAwait(false);
 
                 response.EnsureSuccessStatusCode();
-                responseSend = await response.DeserializeContent<ResponseMessage>();
+                return await response.DeserializeContent<ResponseMessage>();
             }
-            return responseSend;
 		}
 		public async Task Send(string ToSubscriber, object message, CancellationToken token = default)
 		{
 			using (var httpClient = await GetClient(token))
 			{
-				var url = $"{_config.ApiBase.TrimEnd('/')}/{RELAY_PATH}/Send?ToSubscriber={ToSubscriber}";
+				var url = $"{_config.ApiBase.TrimEnd('/')}/{ControllerEndpoint.SEND}?ToSubscriber={ToSubscriber}";
 				var response = await httpClient.PostAsync(url, MakeJsonContent(message), token).ConfigureAwait(false);
 
 				response.EnsureSuccessStatusCode();

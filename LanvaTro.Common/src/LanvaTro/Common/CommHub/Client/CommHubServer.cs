@@ -14,7 +14,7 @@ namespace LanvaTro.Common.CommHub.Client
     public class CommHubServer : CommHubClient, ICommHubServer
 
     {
-        private CancellationTokenSource _ListenerTokenSource;
+        private CancellationTokenSource _listenerTokenSource;
         private Task _listenLoop;
         private AutoResetEvent _newMessages = new AutoResetEvent(false);
         private ConcurrentQueue<IMessage> _messages = new ConcurrentQueue<IMessage>();
@@ -43,9 +43,9 @@ namespace LanvaTro.Common.CommHub.Client
                 StopListening();
             }
 
-            _ListenerTokenSource?.Cancel();
-            _ListenerTokenSource = new CancellationTokenSource();
-            var cToken = _ListenerTokenSource.Token;
+            _listenerTokenSource?.Cancel();
+            _listenerTokenSource = new CancellationTokenSource();
+            var cToken = _listenerTokenSource.Token;
 
             _listenLoop = Task.Run(async () =>
             {
@@ -54,9 +54,9 @@ namespace LanvaTro.Common.CommHub.Client
                 {
                     try
                     {
-                        using (var Client = await GetClient(cToken))
+                        using (var client = await GetClient(cToken))
                         {
-                            var response = await Client.GetAsync($"{_config.ApiBase.TrimEnd('/')}/Relay/WaitForMessages", cToken).ConfigureAwait(false);
+                            var response = await client.GetAsync($"{_config.ApiBase.TrimEnd('/')}/{ControllerEndpoint.WAIT_FOR_MESSAGES}", cToken).ConfigureAwait(false);
                             response.EnsureSuccessStatusCode();
 
                             List<Message> messages = await response.DeserializeContent<List<Message>>(null).ConfigureAwait(false);
@@ -104,7 +104,7 @@ namespace LanvaTro.Common.CommHub.Client
 
         public virtual ICommHubServer StopListening()
         {
-            _ListenerTokenSource?.Cancel();
+            _listenerTokenSource?.Cancel();
             _listenLoop = null;
 
             IsListening = false;
@@ -113,9 +113,9 @@ namespace LanvaTro.Common.CommHub.Client
 
         private async Task SendResponse(string MessageId, bool IsSuccess, string message, CancellationToken token = default(CancellationToken))
         {
-            using (var Client = await GetClient(token))
+            using (var client = await GetClient(token))
             {
-                var response = await Client.PostAsync($"{_config.ApiBase.TrimEnd('/')}/Relay/SendResponse?MessageId={MessageId}&IsSuccess={IsSuccess}", MakeJsonContent(message), token).ConfigureAwait(false);
+                var response = await client.PostAsync($"{_config.ApiBase.TrimEnd('/')}/{ControllerEndpoint.SEND_RESPONSE}?MessageId={MessageId}&IsSuccess={IsSuccess}", MakeJsonContent(message), token).ConfigureAwait(false);
                 response.EnsureSuccessStatusCode();
             }
         }

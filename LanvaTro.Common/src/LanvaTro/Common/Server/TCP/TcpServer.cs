@@ -25,7 +25,7 @@ namespace LanvaTro.Common.Server.TCP
         private CancellationTokenSource _tokenSource;
         private readonly object _lock = new object();
         private DateTime _lastReceivedMessage = DateTime.Now;
-        private object lockObj = new object();
+        private readonly object _listenLock = new object();
 
         public DateTime LastReceivedMessage
         {
@@ -86,7 +86,7 @@ namespace LanvaTro.Common.Server.TCP
 
         private void ListenForClients()
         {
-            lock (lockObj)
+            lock (_listenLock)
             {
                 try
                 {
@@ -146,10 +146,10 @@ namespace LanvaTro.Common.Server.TCP
 
             try
             {
-                _logger.LogInformation("Connection requested, Instantiating [" + typeof(THandler)?.ToString() + "] to handle the request");
-                var l = (TcpListener)pAr.AsyncState;
+                _logger.LogInformation("Connection requested, Instantiating [" + typeof(THandler) + "] to handle the request");
+                var listener = (TcpListener)pAr.AsyncState;
 
-                client = l.EndAcceptSocket(pAr);
+                client = listener.EndAcceptSocket(pAr);
             }
             catch (Exception ex)
             {
@@ -174,10 +174,10 @@ namespace LanvaTro.Common.Server.TCP
 
             try
             {
-                _logger.LogInformation("Creating " + typeof(THandler).ToString());
-                var h = new THandler();
-                using var re = new ManualResetEvent(false);
-                using var ts = new CancellationTokenSource();
+                _logger.LogInformation("Creating " + typeof(THandler));
+                var handler = new THandler();
+                using var handlerDone = new ManualResetEvent(false);
+                using var timeoutSource = new CancellationTokenSource();
                 var sw = new Stopwatch();
 
                 sw.Start();
@@ -185,11 +185,11 @@ namespace LanvaTro.Common.Server.TCP
                 {
                     try
                     {
-                        while (re.WaitOne(1000) == false)
+                        while (handlerDone.WaitOne(1000) == false)
                         {
                             if (sw.ElapsedMilliseconds >= 60000)
                             {
-                                ts.Cancel();
+                                timeoutSource.Cancel();
                                 client.Shutdown(SocketShutdown.Both);
                                 client.Close();
                                 break;
@@ -204,21 +204,21 @@ namespace LanvaTro.Common.Server.TCP
                     {
                         sw.Stop();
                     }
-                }, ts.Token);
+                }, timeoutSource.Token);
 
                 try
                 {
-                    h.Execute(client, ts.Token);
+                    handler.Execute(client, timeoutSource.Token);
                 }
                 finally
                 {
-                    if (ts.IsCancellationRequested)
+                    if (timeoutSource.IsCancellationRequested)
                     {
                         _logger.LogError("Processing took longer than 60 seconds, cleaning up");
                     }
-                    re.Set();
+                    handlerDone.Set();
                 }
-                _logger.LogInformation($"{h.GetType().ToString()} has completed processing in {sw.Elapsed.ToString()}");
+                _logger.LogInformation($"{handler.GetType()} has completed processing in {sw.Elapsed}");
             }
             catch (System.Reflection.TargetInvocationException tex)
             {
@@ -275,7 +275,7 @@ namespace LanvaTro.Common.Server.TCP
                 _listenThread = null;
             }
 
-            lock(lockObj)
+            lock(_listenLock)
             {
                 _tokenSource = null;
             }
