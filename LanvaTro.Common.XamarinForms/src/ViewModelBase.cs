@@ -67,7 +67,7 @@ namespace LanvaTro.Common.XamarinForms
             var localActivityName = activityName.IsNotNullOrEmpty() ? activityName : "FullPage";
             var localDisplayMessage = displayMessage.IsNotNullOrEmpty() ? displayMessage : "Executing Action, Please Wait";
 
-            var cancelSource = tSource == null ? new System.Threading.CancellationTokenSource() : tSource;
+            var cancelSource = tSource ?? new System.Threading.CancellationTokenSource();
 
             // The translation is awaited before the new context exists; a spinner that another
             // start set during that wait is cancelled before it is replaced.

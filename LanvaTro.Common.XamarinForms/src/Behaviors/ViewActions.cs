@@ -618,9 +618,9 @@ namespace LanvaTro.Common.XamarinForms.Behaviors
             {
                 return default(T);
             }
-            if (obj is T returnOjb)
+            if (obj is T match)
             {
-                return returnOjb;
+                return match;
             }
             return GetHierarchialParent<T>(obj.Parent);
         }
@@ -637,12 +637,6 @@ namespace LanvaTro.Common.XamarinForms.Behaviors
             {
                 Type targetType = targetObject.GetType();
 
-                MethodInfo eventMethod = typeof(MethodBase).GetMethod("GetMethodFromHandle", 
-                                                                      BindingFlags.Public | BindingFlags.Static,
-                                                                      null,
-                                                                      new[] { typeof(RuntimeMethodHandle) },
-                                                                      null);
-      
                 // Only public events are found by name; a missing event throws into the catch,
                 // which returns false.
                 EventInfo eventInfo = targetType.GetEvent(eventName);
@@ -663,7 +657,7 @@ namespace LanvaTro.Common.XamarinForms.Behaviors
                 MethodInfo handlerMethodInfo = target.GetType().GetMethod("EventHandler");
 
                 // Bind the helper's EventHandler method to the delegate type of the event
-                Delegate handlerDelegate = Delegate.CreateDelegate(eventInfo.EventHandlerType, target, handlerMethodInfo);
+                Delegate handlerDelegate = Delegate.CreateDelegate(eventHandlerType, target, handlerMethodInfo);
 
                 // Subscribe to the event on the target object
                 eventInfo.AddEventHandler(targetObject, handlerDelegate);

@@ -80,15 +80,15 @@ namespace LanvaTro.Common.XamarinForms.Controls {
         /// Each access looks the named element up in the applied control template, so these getters
         /// depend on the template's x:Name values.
         /// </summary>
-        internal Xamarin.Forms.ActivityIndicator uxActivityIndicator { get => (Xamarin.Forms.ActivityIndicator)GetTemplateChild(nameof(uxActivityIndicator)); }
+        internal ActivityIndicator uxActivityIndicator { get => (ActivityIndicator)GetTemplateChild(nameof(uxActivityIndicator)); }
 
-        internal Xamarin.Forms.Frame uxBackground { get => (Xamarin.Forms.Frame)GetTemplateChild(nameof(uxBackground)); }
+        internal Frame uxBackground { get => (Frame)GetTemplateChild(nameof(uxBackground)); }
 
-        internal Xamarin.Forms.Frame uxDisplayPanel { get => (Xamarin.Forms.Frame)GetTemplateChild(nameof(uxDisplayPanel)); }
+        internal Frame uxDisplayPanel { get => (Frame)GetTemplateChild(nameof(uxDisplayPanel)); }
 
-        internal Xamarin.Forms.Label uxLabel { get => (Xamarin.Forms.Label)GetTemplateChild(nameof(uxLabel)); }
+        internal Label uxLabel { get => (Label)GetTemplateChild(nameof(uxLabel)); }
 
-        internal Xamarin.Forms.Button uxCancelButton { get => (Xamarin.Forms.Button)GetTemplateChild(nameof(uxCancelButton)); }
+        internal Button uxCancelButton { get => (Button)GetTemplateChild(nameof(uxCancelButton)); }
 
         static void ActivityNameChanged(BindableObject d, object oldValue, object newValue) {
             var wrapper = (BusyWrapper)d;
@@ -107,11 +107,11 @@ namespace LanvaTro.Common.XamarinForms.Controls {
                 // All of these follow the same IsBusy value, so the cover, panel, label and
                 // spinner appear and disappear together.
                 wrapper.uxActivityIndicator.SetBinding(IsVisibleProperty, bindToProp("IsBusy"));
-                wrapper.uxActivityIndicator.SetBinding(Xamarin.Forms.ActivityIndicator.IsRunningProperty, bindToProp("IsBusy"));
+                wrapper.uxActivityIndicator.SetBinding(ActivityIndicator.IsRunningProperty, bindToProp("IsBusy"));
                 wrapper.uxBackground.SetBinding(IsVisibleProperty, bindToProp("IsBusy"));
                 wrapper.uxDisplayPanel.SetBinding(IsVisibleProperty, bindToProp("IsBusy"));
                 wrapper.uxLabel.SetBinding(IsVisibleProperty, bindToProp("IsBusy"));
-                wrapper.uxLabel.SetBinding(Xamarin.Forms.Label.TextProperty, bindToProp("BusyText"));
+                wrapper.uxLabel.SetBinding(Label.TextProperty, bindToProp("BusyText"));
                 // The cancel button's visibility follows ShowCancelButton separately from IsBusy.
                 wrapper.uxCancelButton.SetBinding(IsVisibleProperty, bindToProp("ShowCancelButton"));
             }

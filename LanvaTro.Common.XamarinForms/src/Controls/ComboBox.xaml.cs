@@ -138,7 +138,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
 
         public object SelectedItem
         {
-            get { return (object)GetValue(SelectedItemProperty); }
+            get { return GetValue(SelectedItemProperty); }
             set { SetValue(SelectedItemProperty, value); }
         }
 
@@ -247,10 +247,9 @@ namespace LanvaTro.Common.XamarinForms.Controls
                 Content = scroll,
             };
 
-            double offset = 0;
             // Height the main page has beyond the owning page, clamped at zero; main page 800 and
             // page 744 give offset 56.
-            offset = Application.Current.MainPage.Height - page.Height;
+            double offset = Application.Current.MainPage.Height - page.Height;
             if (offset < 0) offset = 0;
 
             // Places the popup just below the control's bottom edge.
@@ -296,15 +295,14 @@ namespace LanvaTro.Common.XamarinForms.Controls
         }
 
         /// <summary>
-        /// Reads the private uxEntry field by reflection because static callbacks have no instance
-        /// access; CanEdit true clears IsReadOnly.
+        /// CanEdit true clears the entry's IsReadOnly.
         /// </summary>
         static void CanEditChanged(BindableObject d, object oldValue, object newValue)
         {
             var editor = d as ComboBox;
             if (!(editor is null))
             {
-                var uxEntry = (Entry)editor.GetType().GetField("uxEntry", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+                var uxEntry = editor.uxEntry;
                 uxEntry.IsReadOnly = !(bool)newValue;
             }
         }
@@ -313,9 +311,8 @@ namespace LanvaTro.Common.XamarinForms.Controls
         {
             var editor = d as ComboBox;
             // Ignores values that are not float and leaves the frame radius unchanged.
-            if (!(editor is null) && newValue is float)
+            if (!(editor is null) && newValue is float val)
             {
-                var val = (float)newValue;
                 editor.uxOuterFrame.CornerRadius = val;
             }
         }
@@ -331,7 +328,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
             if (!(editor is null))
             {
                 var canEdit = (bool)editor.GetValue(CanEditProperty);
-                var uxEntry = (Entry)editor.GetType().GetField("uxEntry", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+                var uxEntry = editor.uxEntry;
 
                 if ((string)newValue == uxEntry.Text)
                     return;
@@ -351,7 +348,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
             var editor = d as ComboBox;
             if (!(editor is null))
             {
-                var uxEntry = (Entry)editor.GetType().GetField("uxEntry", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+                var uxEntry = editor.uxEntry;
                 if (newValue.IsNull())
                 {
                     uxEntry.Text = null;

@@ -112,14 +112,13 @@ namespace LanvaTro.Common.XamarinForms.Controls
 
         /// <summary>
         /// The pattern checks ignore targets that are not ContentButtons and values of the wrong
-        /// type. The button is then found by calling the non-public GetTemplateChild through
-        /// reflection with the name uxButton.
+        /// type. The button is then found through uxButton, in the applied template.
         /// </summary>
         static void BackgroundColorChanged(BindableObject d, object oldValue, object newValue)
         {
             if (d is ContentButton uButton && newValue is Color color)
             {
-                ((Button)uButton.GetType().GetMethod("GetTemplateChild", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(uButton, new object[] { "uxButton" })).BackgroundColor = color;
+                uButton.uxButton.BackgroundColor = color;
             }
         }
         /// <summary>
@@ -129,7 +128,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
         {
             if (d is ContentButton uButton && newValue is Color color)
             {
-                ((Button)uButton.GetType().GetMethod("GetTemplateChild", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(uButton, new object[] { "uxButton" })).BorderColor = color;
+                uButton.uxButton.BorderColor = color;
             }
         }
 
@@ -140,7 +139,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
         {
             if (d is ContentButton uButton && newValue is int value)
             {
-                ((Button)uButton.GetType().GetMethod("GetTemplateChild", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(uButton, new object[] { "uxButton" })).BorderWidth = value;
+                uButton.uxButton.BorderWidth = value;
             }
         }
         /// <summary>
@@ -150,7 +149,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
         {
             if (d is ContentButton uButton && newValue is int value)
             {
-                ((Button)uButton.GetType().GetMethod("GetTemplateChild", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(uButton, new object[] { "uxButton" })).CornerRadius = value;
+                uButton.uxButton.CornerRadius = value;
             }
         }
     }

@@ -35,7 +35,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
 		/// Placeholder color captured before any animation; its alpha is the fully visible end of
 		/// the fade and the color restored when the title hides.
 		/// </summary>
-		private Color _originalPlacholderColor;
+		private Color _originalPlaceholderColor;
 
 		#endregion
 
@@ -121,9 +121,8 @@ namespace LanvaTro.Common.XamarinForms.Controls
 			DescendantAdded += (sender, args) =>
 			{
 				//Coverage for Frame border on errors.
-				if (args.Element is NumericEntry)
+				if (args.Element is NumericEntry numericEntry)
 				{
-					var numericEntry = (NumericEntry)args.Element;
 					// Reads the non-public instance field uxOuterFrame through reflection and
 					// clears its border so it does not draw inside the wrapper's own frame.
 					var outerFrame = (Frame)numericEntry.GetType().GetField("uxOuterFrame",
@@ -131,9 +130,8 @@ namespace LanvaTro.Common.XamarinForms.Controls
 					outerFrame.BorderColor = Color.Transparent;
 				}
 
-				if (args.Element is ComboBox)
+				if (args.Element is ComboBox combobox)
 				{
-					var combobox = (ComboBox)args.Element;
 					var outerFrame = (Frame)combobox.GetType().GetField("uxOuterFrame",
 						System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(combobox);
 					outerFrame.BorderColor = Color.Transparent;
@@ -158,7 +156,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
 					uxBorderCoverBox.BackgroundColor = GetAncestorBackgroundColor(this);
 
 					_inputView = inputView;
-					_originalPlacholderColor = inputView.PlaceholderColor;
+					_originalPlaceholderColor = inputView.PlaceholderColor;
 
 					// Focus shows the title; losing focus keeps it only while there is text.
 					inputView.Focused += (s, ea) =>
@@ -330,11 +328,6 @@ namespace LanvaTro.Common.XamarinForms.Controls
 			}
 		}
 
-		protected override void OnChildAdded(Element child)
-		{
-			base.OnChildAdded(child);
-		}
-
 		#endregion
 
 		#region Static private methods
@@ -365,10 +358,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
 						// stay shown.
 						if (props.Contains(args.PropertyName))
 						{
-							INotifyDataErrorInfo ndei;
-							var contextViewModel = target.BindingContext;
-
-							if ((ndei = contextViewModel as INotifyDataErrorInfo) != null)
+							if (target.BindingContext is INotifyDataErrorInfo ndei)
 							{
 								// OfType<string> keeps only string entries and drops other error
 								// objects.
@@ -464,13 +454,13 @@ namespace LanvaTro.Common.XamarinForms.Controls
 			// exact end color: Transparent when shown, the captured color when hidden.
 			new Animation(
 			v => _inputView.PlaceholderColor = Color.FromRgba(
-				_originalPlacholderColor.R,
-				_originalPlacholderColor.G,
-				_originalPlacholderColor.B,
+				_originalPlaceholderColor.R,
+				_originalPlaceholderColor.G,
+				_originalPlaceholderColor.B,
 				v
-			), (show ? _originalPlacholderColor.A : 0), (show ? 0 : _originalPlacholderColor.A)
+			), (show ? _originalPlaceholderColor.A : 0), (show ? 0 : _originalPlaceholderColor.A)
 			)
-			.Commit(this, "PlaceholderColorAnimation", 16, 500, Easing.CubicInOut, (v, c) => _inputView.PlaceholderColor = (show ? Color.Transparent : _originalPlacholderColor));
+			.Commit(this, "PlaceholderColorAnimation", 16, 500, Easing.CubicInOut, (v, c) => _inputView.PlaceholderColor = (show ? Color.Transparent : _originalPlaceholderColor));
 
 			// The fades start only when the title's opacity is not already at the target, so
 			// repeated calls in the same state do not restart them.

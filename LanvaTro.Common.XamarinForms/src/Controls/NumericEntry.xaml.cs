@@ -34,9 +34,9 @@ namespace LanvaTro.Common.XamarinForms.Controls
 
                 // Formatting and reparsing stores the value at display precision, e.g. with "F1"
                 // the text "2.37" becomes 2.4.
-                if (double.TryParse(e.NewTextValue, out var dd) && double.TryParse(dd.ToString(StringFormat), out var nv))
+                if (double.TryParse(e.NewTextValue, out var typed) && double.TryParse(typed.ToString(StringFormat), out var rounded))
                 {
-                    this.Value = GetValueAdjustedForMinMax(nv, Minimum, Maximum);
+                    this.Value = GetValueAdjustedForMinMax(rounded, Minimum, Maximum);
                 }
             };
         }
@@ -74,18 +74,18 @@ namespace LanvaTro.Common.XamarinForms.Controls
         /// <summary>
         /// Defaults to 2, the same radius the XAML frame starts with.
         /// </summary>
-        public static readonly BindableProperty CornerRadiusProperty = BindableProperty.CreateAttached(nameof(CornerRadius), typeof(float), typeof(NumericEntry), 2.0f, BindingMode.OneWay, null, CornerRadiusChanged, null, null, null);
+        public static readonly BindableProperty CornerRadiusProperty = BindableProperty.CreateAttached(nameof(CornerRadius), typeof(float), typeof(NumericEntry), 2.0f, BindingMode.OneWay, propertyChanged: CornerRadiusChanged);
 
-        public static readonly BindableProperty IncrementPrecisionProperty = BindableProperty.CreateAttached(nameof(IncrementPrecision), typeof(double), typeof(NumericEntry), 1.0, BindingMode.OneWay, null, null, null, null, null);
+        public static readonly BindableProperty IncrementPrecisionProperty = BindableProperty.CreateAttached(nameof(IncrementPrecision), typeof(double), typeof(NumericEntry), 1.0, BindingMode.OneWay);
         /// <summary>
         /// Maximum and Minimum both default to 0, which GetValueAdjustedForMinMax reads as no
         /// limits; setting only Maximum to 10 leaves Minimum at 0, so -3 is clamped to 0.
         /// </summary>
-        public static readonly BindableProperty MaximumProperty = BindableProperty.CreateAttached(nameof(Maximum), typeof(double), typeof(NumericEntry), 0.0, BindingMode.OneWay, null, null, null, null, null);
-        public static readonly BindableProperty MinimumProperty = BindableProperty.CreateAttached(nameof(Minimum), typeof(double), typeof(NumericEntry), 0.0, BindingMode.OneWay, null, null, null, null, null);
-        public static readonly BindableProperty NumericEntryTypeProperty = BindableProperty.CreateAttached(nameof(NumericEntryType), typeof(NumericEntryMode), typeof(NumericEntry), NumericEntryMode.Both, BindingMode.OneWay, null, NumericEntryTypeChanged, null, null, null);
-        public static readonly BindableProperty StringFormatProperty = BindableProperty.CreateAttached(nameof(StringFormat), typeof(string), typeof(NumericEntry), null, BindingMode.OneWay, null, null, null, null, null);
-        public static readonly BindableProperty ValueProperty = BindableProperty.CreateAttached(nameof(Value), typeof(double), typeof(NumericEntry), 0.0, BindingMode.OneWay, null, ValueChanged, null, null, null);
+        public static readonly BindableProperty MaximumProperty = BindableProperty.CreateAttached(nameof(Maximum), typeof(double), typeof(NumericEntry), 0.0, BindingMode.OneWay);
+        public static readonly BindableProperty MinimumProperty = BindableProperty.CreateAttached(nameof(Minimum), typeof(double), typeof(NumericEntry), 0.0, BindingMode.OneWay);
+        public static readonly BindableProperty NumericEntryTypeProperty = BindableProperty.CreateAttached(nameof(NumericEntryType), typeof(NumericEntryMode), typeof(NumericEntry), NumericEntryMode.Both, BindingMode.OneWay, propertyChanged: NumericEntryTypeChanged);
+        public static readonly BindableProperty StringFormatProperty = BindableProperty.CreateAttached(nameof(StringFormat), typeof(string), typeof(NumericEntry), null, BindingMode.OneWay);
+        public static readonly BindableProperty ValueProperty = BindableProperty.CreateAttached(nameof(Value), typeof(double), typeof(NumericEntry), 0.0, BindingMode.OneWay, propertyChanged: ValueChanged);
 
 
         #endregion BindableProperties
@@ -147,8 +147,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
             }
         }
         /// <summary>
-        /// Written by the static ValueChanged through reflection and read by the TextChanged
-        /// handler.
+        /// Written by the static ValueChanged and read by the TextChanged handler.
         /// </summary>
         string _curKnownValue;
         private static void ValueChanged(BindableObject d, object oldValue, object newValue)
@@ -157,22 +156,22 @@ namespace LanvaTro.Common.XamarinForms.Controls
 
             if (uc != null && newValue is double nv)
             {
-                if (double.TryParse(nv.ToString(uc.StringFormat), out var dbid))
+                if (double.TryParse(nv.ToString(uc.StringFormat), out var rounded))
                 {
 
                     // When clamping or rounding changed the value, SetValue re-enters this
                     // callback with the adjusted value, which then reaches the else branch. E.g.
                     // with "F0", 2.6 becomes 3, and the second pass displays "3".
-                    if (nv != GetValueAdjustedForMinMax(dbid, uc.Minimum, uc.Maximum))
+                    if (nv != GetValueAdjustedForMinMax(rounded, uc.Minimum, uc.Maximum))
                     {
-                        uc.SetValue(NumericEntry.ValueProperty, GetValueAdjustedForMinMax(dbid, uc.Minimum, uc.Maximum)); // change the real value if we need to
+                        uc.SetValue(ValueProperty, GetValueAdjustedForMinMax(rounded, uc.Minimum, uc.Maximum)); // change the real value if we need to
                     }
                     else
                     {
-                        var stringvalue = dbid.ToString(uc.StringFormat);
+                        var stringvalue = rounded.ToString(uc.StringFormat);
                         // Recorded before Text is set, so the TextChanged raised by that
                         // assignment matches it and returns instead of parsing again.
-                        uc.GetType().GetField("_curKnownValue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(uc,stringvalue);
+                        uc._curKnownValue = stringvalue;
                         uc.uxEntry.Text = stringvalue; // change the display representation
                     }
 

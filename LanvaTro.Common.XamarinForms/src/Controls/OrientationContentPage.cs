@@ -68,84 +68,77 @@ namespace LanvaTro.Common.XamarinForms.Controls
         {
             get
             {
-                return (ControlTemplate)base.GetValue(LandscapeControlTemplateProperty);
+                return (ControlTemplate)GetValue(LandscapeControlTemplateProperty);
             }
             set
             {
-                base.SetValue(OrientationContentPage.LandscapeControlTemplateProperty, value);
-                return;
+                SetValue(LandscapeControlTemplateProperty, value);
             }
         }
         public ControlTemplate LandscapeLeftControlTemplate
         {
             get
             {
-                return (ControlTemplate)base.GetValue(LandscapeLeftControlTemplateProperty);
+                return (ControlTemplate)GetValue(LandscapeLeftControlTemplateProperty);
             }
             set
             {
-                base.SetValue(OrientationContentPage.LandscapeLeftControlTemplateProperty, value);
-                return;
+                SetValue(LandscapeLeftControlTemplateProperty, value);
             }
         }
         public ControlTemplate LandscapeRightControlTemplate
         {
             get
             {
-                return (ControlTemplate)base.GetValue(LandscapeRightControlTemplateProperty);
+                return (ControlTemplate)GetValue(LandscapeRightControlTemplateProperty);
             }
             set
             {
-                base.SetValue(OrientationContentPage.LandscapeRightControlTemplateProperty, value);
-                return;
+                SetValue(LandscapeRightControlTemplateProperty, value);
             }
         }
         public Thickness PaddingLandscapeLeft
         {
             get
             {
-                return (Thickness)base.GetValue(PaddingLandscapeLeftProperty);
+                return (Thickness)GetValue(PaddingLandscapeLeftProperty);
             }
             set
             {
-                base.SetValue(OrientationContentPage.PaddingLandscapeLeftProperty, value);
-                return;
+                SetValue(PaddingLandscapeLeftProperty, value);
             }
         }
         public Thickness PaddingLandscapeRight
         {
             get
             {
-                return (Thickness)base.GetValue(PaddingLandscapeRightProperty);
+                return (Thickness)GetValue(PaddingLandscapeRightProperty);
             }
             set
             {
-                base.SetValue(OrientationContentPage.PaddingLandscapeRightProperty, value);
-                return;
+                SetValue(PaddingLandscapeRightProperty, value);
             }
         }
         public Thickness PaddingPortrait
         {
             get
             {
-                return (Thickness)base.GetValue(PaddingPortraitProperty);
+                return (Thickness)GetValue(PaddingPortraitProperty);
             }
             set
             {
-                base.SetValue(OrientationContentPage.PaddingPortraitProperty, value);
-                return;
+                SetValue(PaddingPortraitProperty, value);
             }
         }
         public ControlTemplate PortraitControlTemplate
         {
             get
             {
-                return (ControlTemplate)base.GetValue(PortraitControlTemplateProperty);
+                return (ControlTemplate)GetValue(PortraitControlTemplateProperty);
             }
             set
             {
-                base.SetValue(OrientationContentPage.PortraitControlTemplateProperty, value);
-                return;
+                SetValue(PortraitControlTemplateProperty, value);
             }
         }
 
@@ -157,7 +150,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
         {
             base.OnChildAdded(child);
             if (BindingContext.IsNotNull() && child.BindingContext.IsNull())
-                ((BindableObject)child).BindingContext = BindingContext;
+                child.BindingContext = BindingContext;
         }
 
         /// <summary>
@@ -181,7 +174,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
                 // PaddingLandscapeLeft 20, PaddingLandscapeRight unset. Rotating to LandscapeLeft
                 // gives 20, and then rotating to LandscapeRight restores 10.
                 if (!_originalPadding.HasValue)
-                    _originalPadding = new Thickness?(Padding);
+                    _originalPadding = Padding;
                 else
                     Padding = _originalPadding.Value;
                 if (newOrientation == DeviceOrientation.LandscapeLeft)

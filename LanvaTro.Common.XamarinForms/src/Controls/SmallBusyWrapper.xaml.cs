@@ -13,7 +13,6 @@ using LanvaTro.Common.XamarinForms.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Color = System.Drawing.Color;
-using BusyManagerItem = LanvaTro.Common.XamarinForms.Models.BusyModel;
 
 namespace LanvaTro.Common.XamarinForms.Controls
 {
@@ -168,7 +167,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
 
         #endregion Properties
 
-        #region Original Methods
+        #region Methods
         private static void ActivityNameChanged(BindableObject d, object oldValue, object newValue)
         {
             var wrapper = (SmallBusyWrapper)d;
@@ -195,22 +194,22 @@ namespace LanvaTro.Common.XamarinForms.Controls
 
                 // Every binding takes the item as its explicit Source, so it ignores the control's
                 // BindingContext. The indexer is evaluated again on each getBind call.
-                var getBind = new Func<string, Binding>(prop => new Binding(prop, BindingMode.Default, null, null, null, vm.BusyManager[activityName]));
+                var getBind = new Func<string, Binding>(prop => new Binding(prop, source: vm.BusyManager[activityName]));
                 // The inner frame shows the item's BackgroundColor, not
                 // DisplayPanelBackgroundColor directly.
-                wrapper.uxDisplayPanelInner.SetBinding(BackgroundColorProperty, getBind(nameof(BusyManagerItem.BackgroundColor)));
+                wrapper.uxDisplayPanelInner.SetBinding(BackgroundColorProperty, getBind(nameof(BusyModel.BackgroundColor)));
                 // IsBusy drives the panel, the spinner, the cover and the label together. In the
                 // template, the triggers raise HeightRequest from 0 to -1 while a part is visible,
                 // so hidden parts take no height.
-                wrapper.uxDisplayPanel.SetBinding(IsVisibleProperty, getBind(nameof(BusyManagerItem.IsBusy)));
-                wrapper.uxActivityIndicator.SetBinding(IsVisibleProperty, getBind(nameof(BusyManagerItem.IsBusy)));
-                wrapper.uxActivityIndicator.SetBinding(ActivityIndicator.IsRunningProperty, getBind(nameof(BusyManagerItem.IsBusy)));
-                wrapper.uxBackground.SetBinding(IsVisibleProperty, getBind(nameof(BusyManagerItem.IsBusy)));
-                wrapper.uxLabel.SetBinding(IsVisibleProperty, getBind(nameof(BusyManagerItem.IsBusy)));
+                wrapper.uxDisplayPanel.SetBinding(IsVisibleProperty, getBind(nameof(BusyModel.IsBusy)));
+                wrapper.uxActivityIndicator.SetBinding(IsVisibleProperty, getBind(nameof(BusyModel.IsBusy)));
+                wrapper.uxActivityIndicator.SetBinding(ActivityIndicator.IsRunningProperty, getBind(nameof(BusyModel.IsBusy)));
+                wrapper.uxBackground.SetBinding(IsVisibleProperty, getBind(nameof(BusyModel.IsBusy)));
+                wrapper.uxLabel.SetBinding(IsVisibleProperty, getBind(nameof(BusyModel.IsBusy)));
                 // The label's text and colour come from the item's BusyText and TextColor, so the
                 // item decides what is shown in each state.
-                wrapper.uxLabel.SetBinding(Label.TextProperty, getBind(nameof(BusyManagerItem.BusyText)));
-                wrapper.uxLabel.SetBinding(Label.TextColorProperty, getBind(nameof(BusyManagerItem.TextColor)));
+                wrapper.uxLabel.SetBinding(Label.TextProperty, getBind(nameof(BusyModel.BusyText)));
+                wrapper.uxLabel.SetBinding(Label.TextColorProperty, getBind(nameof(BusyModel.TextColor)));
             }
         }
         #endregion

@@ -41,7 +41,7 @@ namespace LanvaTro.Common.XamarinForms.Controls
                 BindableProperty.CreateAttached("ErrorTextColor", typeof(Color), typeof(Validation), Color.Red);
 
         public static readonly BindableProperty FontSizeProperty =
-                BindableProperty.CreateAttached("FontSize", typeof(double), typeof(Validation), (double)12);
+                BindableProperty.CreateAttached("FontSize", typeof(double), typeof(Validation), 12d);
 
         public string PropertyName
         {
@@ -89,9 +89,9 @@ namespace LanvaTro.Common.XamarinForms.Controls
 
         private static void CornerRadiusChanged(BindableObject d, object oldValue, object newValue)
         {
-            if (d is Validation target && newValue is float validation_borderradius)
+            if (d is Validation target && newValue is float newRadius)
             {
-                target.uxOuterFrame.CornerRadius = validation_borderradius;
+                target.uxOuterFrame.CornerRadius = newRadius;
             }
         }
 
@@ -116,8 +116,8 @@ namespace LanvaTro.Common.XamarinForms.Controls
                         if (context is INotifyDataErrorInfo ndei)
                         {
                             // OfType<string> drops error objects that are not strings.
-                            List<string> errros = props.SelectMany(x => ndei.GetErrors(x).OfType<string>()).ToList();
-                            target.SetErrors(errros);
+                            List<string> errors = props.SelectMany(x => ndei.GetErrors(x).OfType<string>()).ToList();
+                            target.SetErrors(errors);
                         }
                     }
                 });
@@ -132,8 +132,8 @@ namespace LanvaTro.Common.XamarinForms.Controls
                     {
                         ndei.ErrorsChanged -= errorsChangedHandler;
                         ndei.ErrorsChanged += errorsChangedHandler;
-                        List<string> errros = props.SelectMany(x => ndei.GetErrors(x).OfType<string>()).ToList();
-                        target.SetErrors(errros);
+                        List<string> errors = props.SelectMany(x => ndei.GetErrors(x).OfType<string>()).ToList();
+                        target.SetErrors(errors);
                     }
                 };
 
@@ -152,10 +152,10 @@ namespace LanvaTro.Common.XamarinForms.Controls
                 // straight away.
                 object currentContext = target.BindingContext;
 
-                if (currentContext is INotifyDataErrorInfo newCont)
+                if (currentContext is INotifyDataErrorInfo dataErrorInfo)
                 {
-                    List<string> errros = props.SelectMany(x => newCont.GetErrors(x).OfType<string>()).ToList();
-                    target.SetErrors(errros);
+                    List<string> errors = props.SelectMany(x => dataErrorInfo.GetErrors(x).OfType<string>()).ToList();
+                    target.SetErrors(errors);
                 }
             }
         }
