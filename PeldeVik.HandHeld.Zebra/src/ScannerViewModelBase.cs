@@ -40,8 +40,8 @@ namespace PeldeVik.HandHeld.Zebra
         public override async Task BeforeFirstShown()
         {
             // Get scanner service from global service registry
-            _scannerService = Xamarin.Forms.DependencyService.Get<IScannerService>();
-            _printService = Xamarin.Forms.DependencyService.Get<IPrintService>();
+            _scannerService = DependencyService.Get<IScannerService>();
+            _printService = DependencyService.Get<IPrintService>();
             // Define call back action for when scan data is received from handheld's scanner
             await Task.Run(() =>
             {
@@ -71,9 +71,9 @@ namespace PeldeVik.HandHeld.Zebra
         private void LogInfo(string message)
         {
             var numberOfMessagesToDisplay = 24;
-            List<string> l = new List<string>(_logMessages.Take(numberOfMessagesToDisplay));
-            l.Insert(0, message);
-            _logMessages = l;
+            var messages = new List<string>(_logMessages.Take(numberOfMessagesToDisplay));
+            messages.Insert(0, message);
+            _logMessages = messages;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace PeldeVik.HandHeld.Zebra
             container.RegisterFactory<IWebApiConfiguration>(c => c.Resolve<ISetLoginWebApiConfiguration>());
             container.RegisterSingleton<IUserStateService, UserStateService>();
 
-            // Resigter clients
+            // Register clients
             container.RegisterType<ITokenClient, TokenClient>();
             container.RegisterType<IHandHeldClient, HandHeldClient>();
             container.RegisterType<IReportingClient, ReportingClient>();

@@ -109,7 +109,6 @@ namespace PeldeVik.HandHeld.Zebra.Models
       {
          get
          {
-            var thisAction = this;
             foreach (var opt in TxnOptions)
             {
                yield return new TxnButton(opt,
@@ -118,7 +117,7 @@ namespace PeldeVik.HandHeld.Zebra.Models
                   _stateService.BumpLastActive();
                   bool spinnerStarted = false;
                   var source = new CancellationTokenSource();
-                  string spinnerText = await _translationService.TranslateAsync($"Executing {opt.ToString()} Action, Please Wait");
+                  string spinnerText = await _translationService.TranslateAsync($"Executing {opt} Action, Please Wait");
 
                   try
                   {
@@ -126,15 +125,12 @@ namespace PeldeVik.HandHeld.Zebra.Models
 
                      if (opt == TxnAction.AdjustAmount)
                      {
-                        var prompt = _dialogService;
                         string title = await _translationService.TranslateAsync("Enter Amount");
 
                         string msg = await _translationService.TranslateAsync("Enter the amount you wish to adjust.");
 
-                        string input = await prompt.DisplayPromptAsync(title, msg, "OK", "Cancel", null, -1, Keyboard.Numeric, thisAction.Data[ScanActionDataItem.Quantity.ToString()]);
+                        string input = await _dialogService.DisplayPromptAsync(title, msg, "OK", "Cancel", null, -1, Keyboard.Numeric, Data[ScanActionDataItem.Quantity.ToString()]);
 
-                        prompt = null;
-                        title = null;
                         if (input is null) return;
                         _stateService.BumpLastActive();
                         if (input.IsNotNullOrEmpty() && decimal.TryParse(input, out decimal adjustAmount))
@@ -143,12 +139,10 @@ namespace PeldeVik.HandHeld.Zebra.Models
                         }
                         else
                         {
-                           prompt = _dialogService;
                            string error = await _translationService.TranslateAsync("Entered amount was not valid");
 
-                           await prompt.ShowError(error);
+                           await _dialogService.ShowError(error);
 
-                           prompt = null;
                            return;
                         }
                      }
@@ -158,7 +152,7 @@ namespace PeldeVik.HandHeld.Zebra.Models
 
                      Trace.WriteLine($"Calling ProcessTxnAction with TokenSource Cancellation Requested value: {source.Token.IsCancellationRequested}");
 
-                     var macResult = await _execBroker.TryBackgroundExecute(() => _handHeldClient.ProcessTxnActionAsync(new TxnActionContext(opt, thisAction, parameters.ToArray()), source.Token), cToken:source.Token);
+                     var txnResult = await _execBroker.TryBackgroundExecute(() => _handHeldClient.ProcessTxnActionAsync(new TxnActionContext(opt, this, parameters.ToArray()), source.Token), cToken:source.Token);
 
                      if (source.Token.IsCancellationRequested)
                      {
@@ -166,45 +160,33 @@ namespace PeldeVik.HandHeld.Zebra.Models
                         return;
                      }
 
-                     if (macResult.IsError)
+                     if (txnResult.IsError)
                      {
-                        Trace.WriteLine(macResult.Exception.ToString());
-                        var prompt = _dialogService;
+                        Trace.WriteLine(txnResult.Exception.ToString());
+                        string text = await _translationService.TranslateAsync(txnResult.Exception?.Message);
 
-                        string text = await _translationService.TranslateAsync(macResult.Exception?.Message);
-
-                        await prompt.ShowError(text);
-
-                        prompt = null;
+                        await _dialogService.ShowError(text);
                      }
                      else
                      {
-                        if (macResult?.Content?.IsError == false)
+                        if (txnResult?.Content?.IsError == false)
                         {
-                           var prompt = _dialogService;
                            string success = await _translationService.TranslateAsync("{0} was successfull!");
 
                            string title = string.Format(success, opt.ToStringPascalWithSpaces());
                            string okText = await _translationService.TranslateAsync("Ok");
 
-                           await prompt.DisplayAlert("Success", title, okText);
+                           await _dialogService.DisplayAlert("Success", title, okText);
 
-                           prompt = null;
-                           title = null;
-
-                           await _eventAggregator.PublishAsync(new ScanActionRemoveEvent(thisAction));
+                           await _eventAggregator.PublishAsync(new ScanActionRemoveEvent(this));
                         }
-                        else if (macResult.Content.IsError)
+                        else if (txnResult.Content.IsError)
                         {
-                           var prompt = _dialogService;
+                           string text = await _translationService.TranslateAsync(txnResult.Content.ErrorText);
 
-                           string text = await _translationService.TranslateAsync(macResult.Content.ErrorText);
+                           await _dialogService.ShowError(text);
 
-                           await prompt.ShowError(text);
-
-                           prompt = null;
-
-                           await _eventAggregator.PublishAsync(new ScanActionRemoveEvent(thisAction));
+                           await _eventAggregator.PublishAsync(new ScanActionRemoveEvent(this));
                         }
                      }
                   }

@@ -20,7 +20,7 @@ namespace PeldeVik.HandHeld.Zebra.Services
 
         public int NumberOfRetries { get; set; } = 120;
 
-        public int MilliecondsBetweenRetryAttempts { get; set; } = 1000;
+        public int MillisecondsBetweenRetryAttempts { get; set; } = 1000;
 
         public NetworkConnectivityService(
             IMobileDialogService mobileDialogService,
@@ -55,7 +55,7 @@ namespace PeldeVik.HandHeld.Zebra.Services
                 {
                     Trace.WriteLine($"Retrying -- IsConnected is {IsConnected}");
 
-                    await Task.Delay(TimeSpan.FromMilliseconds(MilliecondsBetweenRetryAttempts), cToken);
+                    await Task.Delay(TimeSpan.FromMilliseconds(MillisecondsBetweenRetryAttempts), cToken);
                 }
 
                 errorShown = !cToken.IsCancellationRequested && !IsConnected && allowUserPrompts &&

@@ -111,17 +111,17 @@ namespace PeldeVik.HandHeld.Zebra.Services
                             return false;
                     }
 
-                    var UsersShipStations = await _execBroker.TryBackgroundExecute(() =>
+                    var shipStationsResponse = await _execBroker.TryBackgroundExecute(() =>
                             _handHeldClient.GetUserSOShipStationListAsync(Guid.Parse(SelectedCompanyId), context.Token),
                         null, true, context.Token);
 
                     if (context.Token.IsCancellationRequested)
                         return false;
 
-                    if (UsersShipStations.DisplayErrorToUser(this).IsSuccess && UsersShipStations.Content.IsNotNull() &&
-                        UsersShipStations.Content.Any())
+                    if (shipStationsResponse.DisplayErrorToUser(this).IsSuccess && shipStationsResponse.Content.IsNotNull() &&
+                        shipStationsResponse.Content.Any())
                     {
-                        UsersSOShipStations = UsersShipStations.Content;
+                        UsersSOShipStations = shipStationsResponse.Content;
                         if (UsersSOShipStations.Count == 1)
                             SelectedSOShipStationId = UsersSOShipStations.First().Id;
                         else

@@ -45,7 +45,7 @@ namespace PeldeVik.HandHeld.Zebra.Services
         {
             // Need NavigationService to initiate from Active Window which is located
             // within the host application
-            var _navigation = DependencyService.Resolve<INavigationService>(Xamarin.Forms.DependencyFetchTarget.GlobalInstance);
+            var navigationService = DependencyService.Resolve<INavigationService>(DependencyFetchTarget.GlobalInstance);
 #if !DEBUG
             if (_application.AllowNavigateBack)
             {
@@ -55,7 +55,7 @@ namespace PeldeVik.HandHeld.Zebra.Services
                     Debug.WriteLine("Locking screen : App was opened long time ago");
                     _lockScreenIfOpenedLongAgo = false;
                     DependencyService.Resolve<IScannerService>()?.RaiseScannerSoftTrigger(false);
-                    await _navigation.GetCurrentPage().Navigation.PushModalAsync(new Views.LockScreen(await DependencyService.Resolve<UnlockViewModel>().InitializeAsync()));
+                    await navigationService.GetCurrentPage().Navigation.PushModalAsync(new Views.LockScreen(await DependencyService.Resolve<UnlockViewModel>().InitializeAsync()));
                     return;
                 }
             }

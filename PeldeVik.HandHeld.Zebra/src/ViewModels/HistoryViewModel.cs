@@ -4,6 +4,8 @@ using LanvaTro.Common.ErrorHandling;
 using LanvaTro.Common.Events;
 using LanvaTro.Common.I18N;
 using LanvaTro.Common.Models;
+using LanvaTro.Common.XamarinForms.Models;
+using LanvaTro.Common.XamarinForms.Services;
 using PeldeVik.HandHeld.Zebra.Events;
 using PeldeVik.HandHeld.Zebra.Models;
 using PeldeVik.HandHeld.Zebra.Services;
@@ -23,16 +25,16 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 {
     class HistoryViewModel : LanvaTro.Common.XamarinForms.ViewModelBase, IHandleEvent<TxnExecutionEvent>, IHandleEvent<ScanActionRemoveEvent>
     {
-        private readonly LanvaTro.Common.XamarinForms.Services.IMobileDialogService _dialogService;
+        private readonly IMobileDialogService _dialogService;
         private readonly IExecutionBroker _execBroker;
-        private readonly LanvaTro.Common.XamarinForms.Services.INavigationService _navigationService;
+        private readonly INavigationService _navigationService;
         private readonly IUserStateService _stateService;
         private readonly ITranslationService _translationService;
         private readonly IEventAggregatorService _eventAggregatorService;
         private ObservableCollection<ScanAction> _historyActions = null;
         bool _isDismissed = false;
 
-        public HistoryViewModel(LanvaTro.Common.XamarinForms.Services.IMobileDialogService dialogService, LanvaTro.Common.XamarinForms.Services.INavigationService navigationService,
+        public HistoryViewModel(IMobileDialogService dialogService, INavigationService navigationService,
             IExecutionBroker execBroker, ITranslationService translationService, IUserStateService stateService, IEventAggregatorService eventAggregatorService)
         {
 
@@ -45,7 +47,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 
         }
 
-        private LanvaTro.Common.XamarinForms.Models.SpinnerContext spinner { get; set; }
+        private SpinnerContext spinner { get; set; }
 
         public ObservableCollection<ScanAction> HistoryActions
         {
@@ -74,7 +76,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
         public async Task HandleEvent(TxnExecutionEvent eventData)
         {
             _stateService.BumpLastActive();
-            if (_isDismissed != true && eventData.IsExecuting)
+            if (!_isDismissed && eventData.IsExecuting)
             {
                
                 spinner?.Dispose();

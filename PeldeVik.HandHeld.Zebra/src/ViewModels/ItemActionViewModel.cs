@@ -127,7 +127,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
             {
                 spinner?.Dispose();
                 spinner = null;
-                Trace.WriteLine($"Calling UseWiFiConnectivitySpinner");
+                Trace.WriteLine("Calling UseWiFiConnectivitySpinner");
                 spinner = await UseWiFiConnectivitySpinner("FullPage", eventData.DisplayText, eventData.TokenSource);
                 // A page dismissed while the spinner was being made does not keep it
                 if (_isDismissed)
@@ -138,7 +138,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
             }
             else
             {
-                Trace.WriteLine($"Calling dispose UseWiFiConnectivitySpinner");
+                Trace.WriteLine("Calling dispose UseWiFiConnectivitySpinner");
                 spinner?.Dispose();
                 spinner = null;
             }
@@ -250,12 +250,12 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
                         // Show Product line Info if showing target headers
                         if (ShowTargetInfoHeader && response.Content.ItemAction == ItemAction.Ship)
                         {
-                            var slvm = JsonConvert.DeserializeObject<ShipToProductLine>(response.Content.Data
+                            var productLine = JsonConvert.DeserializeObject<ShipToProductLine>(response.Content.Data
                                 .Where(x => x.Key == $"SOProductLine-{_shipAction.Target}")
                                 .Select(v => v.Value).FirstOrDefault() ?? string.Empty);
-                            if (slvm != null)
+                            if (productLine != null)
                             {
-                                ProdLineInfo = $"{slvm.ParentProcessNumber.Trim()}-{slvm.ProductCode.Trim()} \r\nLineNbr:{slvm.LineNumber} \r\nRemainQty:{slvm.RemainingQty:0.##}" ;
+                                ProdLineInfo = $"{productLine.ParentProcessNumber.Trim()}-{productLine.ProductCode.Trim()} \r\nLineNbr:{productLine.LineNumber} \r\nRemainQty:{productLine.RemainingQty:0.##}" ;
                             }
                         }
                         LastAction = response.Content;
@@ -280,8 +280,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
                             if (printShipmentLabel && hybridTagId != Guid.Empty)
                             {
                                 var fileName = $"{GetStorageFolder()}/{hybridTagId}_SSCCShipmentLabel.pdf";
-                                var companyId = Guid.Empty;
-                                Guid.TryParse(LastAction.CompanyId, out companyId);
+                                Guid.TryParse(LastAction.CompanyId, out var companyId);
                                 await PrintSSCCShipmentLabel(fileName, companyId, hybridTagId, LastAction.ItemScan.Trim(), spinnerContext.Token);
                             }
                         }
@@ -429,19 +428,19 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 
                 var response = await _execBroker.TryBackgroundExecute(() => _reportingClient.DownloadSSCCShipmentLabelAsync(hybridTagId, companyId, cancellationToken));
                 using (var input = response.Content.Stream)
-                using (var output = System.IO.File.OpenWrite(fileName))
+                using (var output = File.OpenWrite(fileName))
                 {
                     await input.CopyToAsync(output);
                 }
-                var file1 = new FileInfo(fileName);
-                if (!file1.Exists || file1.Length <= 0)
+                var labelFile = new FileInfo(fileName);
+                if (!labelFile.Exists || labelFile.Length <= 0)
                 {
                     throw new Exception($"Failed to retrieve the SSCC Shipment Label for Hybrid Tag: {hybridTag}");
                 }
-                if (System.IO.File.ReadAllLines(fileName).FirstOrDefault().Contains("Error:"))
+                if (File.ReadAllLines(fileName).FirstOrDefault().Contains("Error:"))
                 {
                     throw new Exception($"Failed to retrieve the SSCC Shipment Label for Hybrid Tag: {hybridTag} \n " +
-                        $"{System.IO.File.ReadAllText(fileName)}");
+                        $"{File.ReadAllText(fileName)}");
                 }
 
                 if (!_printService.PrintPdf(fileName, Path.GetFileName(fileName)))

@@ -61,12 +61,12 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 		{
 			_stateService.BumpLastActive();
 			CommBrokerResponse<IList<TargetDetail>> result;
-			using (var sc = await UseWiFiConnectivitySpinner("", "Getting Details, Please Wait"))
+			using (var spinnerContext = await UseWiFiConnectivitySpinner("", "Getting Details, Please Wait"))
 			{
 				result = await _execBroker.TryBackgroundExecute(() =>
-					   _handHeldClient.GetTargetDetailAsync(Guid.Parse(_stateService.SelectedCompanyId), TargetId, sc.Token));
+					   _handHeldClient.GetTargetDetailAsync(Guid.Parse(_stateService.SelectedCompanyId), TargetId, spinnerContext.Token));
 
-				if (sc.Token.IsCancellationRequested)
+				if (spinnerContext.Token.IsCancellationRequested)
 				{
 					return;
 				}

@@ -92,7 +92,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 
 		public async Task<LoginViewModel> InitializeAsync()
 		{
-			Username = Preferences.Get("LastAuthenticatedUsername", null);
+			Username = Preferences.Get(PreferenceKeys.LastAuthenticatedUsername, null);
 
 			Title = await _translationService.TranslateAsync("Login");
 			InitializeValidationRules();
@@ -111,8 +111,8 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 				{
 					if (await _userStateService.Authenticate(Username, Password, null, context))
 					{
-						Preferences.Set("LastAuthenticatedUsername", Username);
-						await _navigationService.PresentAsNavigatableMainPage(await Xamarin.Forms.DependencyService.Resolve<MenuViewModel>().InitializeAsync());
+						Preferences.Set(PreferenceKeys.LastAuthenticatedUsername, Username);
+						await _navigationService.PresentAsNavigatableMainPage(await DependencyService.Resolve<MenuViewModel>().InitializeAsync());
 					}
 				}
 			}
@@ -120,7 +120,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 
 		public async Task NavigateToSetup()
 		{
-			await _navigationService.NavigateTo(await Xamarin.Forms.DependencyService.Resolve<SetupViewModel>().InitializeAsync());
+			await _navigationService.NavigateTo(await DependencyService.Resolve<SetupViewModel>().InitializeAsync());
 		}
 
 		#endregion

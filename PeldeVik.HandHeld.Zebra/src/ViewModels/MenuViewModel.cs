@@ -114,7 +114,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 						_stateService.BumpLastActive();
 						using (var busyHelper = new BusyHelper(BusyManager, "FullScreen", await _translationService.TranslateAsync("Opening Item Action")))
 						{
-							var vm = await Xamarin.Forms.DependencyService.Resolve<ItemActionViewModel>().InitializeAsync();
+							var vm = await DependencyService.Resolve<ItemActionViewModel>().InitializeAsync();
 							await _navigationService.NavigateTo(vm);
 						}
 					}
@@ -132,7 +132,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 						_stateService.BumpLastActive();
 						using (var busyHelper = new BusyHelper(BusyManager, "FullScreen", await _translationService.TranslateAsync("Opening Bin Pack")))
 						{
-							var vm = await Xamarin.Forms.DependencyService.Resolve<BinPackViewModel>().InitializeAsync();
+							var vm = await DependencyService.Resolve<BinPackViewModel>().InitializeAsync();
 							await _navigationService.NavigateTo(vm);
 						}
 					}
@@ -150,7 +150,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 						_stateService.BumpLastActive();
 						using (var busyHelper = new BusyHelper(BusyManager, "FullScreen", await _translationService.TranslateAsync("Opening Shipping Action")))
 						{
-							var vm = await Xamarin.Forms.DependencyService.Resolve<ShippingViewModel>().InitializeAsync();
+							var vm = await DependencyService.Resolve<ShippingViewModel>().InitializeAsync();
 							await _navigationService.NavigateTo(vm);
 						}
 					}
@@ -168,7 +168,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 						_stateService.BumpLastActive();
 						using (var busyHelper = new BusyHelper(BusyManager, "FullScreen", await _translationService.TranslateAsync("Opening Unship Tag")))
 						{
-							var vm = await Xamarin.Forms.DependencyService.Resolve<UnshipTagViewModel>().InitializeAsync();
+							var vm = await DependencyService.Resolve<UnshipTagViewModel>().InitializeAsync();
 							await _navigationService.NavigateTo(vm);
 						}
 					}
@@ -186,7 +186,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 						_stateService.BumpLastActive();
 						using (var busyHelper = new BusyHelper(BusyManager, "FullScreen", await _translationService.TranslateAsync("Opening Item Detail")))
 						{
-							var vm = await Xamarin.Forms.DependencyService.Resolve<ItemDetailViewModel>().InitializeAsync();
+							var vm = await DependencyService.Resolve<ItemDetailViewModel>().InitializeAsync();
 							await _navigationService.NavigateTo(vm);
 						}
 					}
@@ -204,7 +204,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 						_stateService.BumpLastActive();
 						using (var busyHelper = new BusyHelper(BusyManager, "FullScreen", await _translationService.TranslateAsync("Opening Receive Bins")))
 						{
-							var vm = await Xamarin.Forms.DependencyService.Resolve<ReceiveBinViewModel>().InitializeAsync();
+							var vm = await DependencyService.Resolve<ReceiveBinViewModel>().InitializeAsync();
 							await _navigationService.NavigateTo(vm);
 						}
 					}
@@ -222,7 +222,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 						_stateService.BumpLastActive();
 						using (var busyHelper = new BusyHelper(BusyManager, "FullScreen", await _translationService.TranslateAsync("Opening History")))
 						{
-							var vm = await Xamarin.Forms.DependencyService.Resolve<HistoryViewModel>().InitializeAsync();
+							var vm = await DependencyService.Resolve<HistoryViewModel>().InitializeAsync();
 							await _navigationService.NavigateTo(vm);
 						}
 					}

@@ -43,7 +43,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
         }
         #endregion
         #region Public Utility Functions
-        public new async Task<ReceiveBinViewModel> InitializeAsync()
+        public async Task<ReceiveBinViewModel> InitializeAsync()
         {
             Title = "Recieve Bins";
             await Reset();

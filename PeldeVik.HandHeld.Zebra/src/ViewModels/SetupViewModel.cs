@@ -6,6 +6,7 @@ using LanvaTro.Common.XamarinForms.Services;
 using System.Threading.Tasks;
 using LanvaTro.Common.ErrorHandling;
 using Xamarin.Essentials;
+using PeldeVik.HandHeld.Zebra.Models;
 
 namespace PeldeVik.HandHeld.Zebra.ViewModels
 {
@@ -38,7 +39,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
         {
             Title = await _translationService.TranslateAsync("Setup");
             Server = Preferences.Get(
-                "ServerName",
+                PreferenceKeys.ServerName,
                 "<EnterServer>"
             );
 
@@ -48,7 +49,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
         public async Task Save()
         {
             Preferences.Set(
-                "ServerName",
+                PreferenceKeys.ServerName,
                 Server
             );
 

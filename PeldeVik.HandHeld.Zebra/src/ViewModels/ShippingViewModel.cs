@@ -46,23 +46,23 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
         public bool HasProductLines => GetAndSubscribeTo(() => ProductLines)?.Count > 0;
         public bool HideShipped
         {
-            get => @get();
-            set => @set(value);
+            get => get();
+            set => set(value);
         }
         private List<ShipToProductLine> _productLines
         {
-            get => @get();
-            set => @set(value);
+            get => get();
+            set => set(value);
         }
         public List<ShipToProductLine> ProductLines
         {
-            get => @get();
-            set => @set(value);
+            get => get();
+            set => set(value);
         }
         public string TargetScan
         {
-            get => @get();
-            set => @set(value);
+            get => get();
+            set => set(value);
         }
         #endregion
         #region PUBLIC METHODS
@@ -168,15 +168,15 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
                 //good data we have?
                 if (scanActionResponse.Content.RequestCompleted)
                 {
-                    List<ShipToProductLine> tmpProdLines = new List<ShipToProductLine>();
+                    var lines = new List<ShipToProductLine>();
 
                     foreach (var kvp in scanActionResponse.Content.Data)
                     {
                         var record = JsonConvert.DeserializeObject<ShipToProductLine>(kvp.Value)
                                                 .Apply(new { ShipFunc = new Func<ShipToProductLine, Task>(x => ShipProductLine(x)) });
-                        tmpProdLines.Add(record);
+                        lines.Add(record);
                     }
-                    _productLines = tmpProdLines.OrderBy(p => p.ParentProcessNumber).ThenBy(st => st.ReceiverName).ThenBy(l => l.LineNumber).ToList();
+                    _productLines = lines.OrderBy(p => p.ParentProcessNumber).ThenBy(st => st.ReceiverName).ThenBy(l => l.LineNumber).ToList();
 
                     await LimitProductLines();
                 }

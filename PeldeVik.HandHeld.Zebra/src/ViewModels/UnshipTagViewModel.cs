@@ -45,13 +45,13 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
 
         public List<ShipToProductLine> ProductLines
         {
-            get => @get();
-            set => @set(value);
+            get => get();
+            set => set(value);
         }
         public string TargetScan
         {
-            get => @get();
-            set => @set(value);
+            get => get();
+            set => set(value);
         }
         #endregion
         #region PUBLIC METHODS
@@ -143,15 +143,15 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels
                 //good data we have?
                 if (scanActionResponse.Content.RequestCompleted)
                 {
-                    List<ShipToProductLine> tmpProdLines = new List<ShipToProductLine>();
+                    var lines = new List<ShipToProductLine>();
 
                     foreach (var kvp in scanActionResponse.Content.Data)
                     {
                         var record = JsonConvert.DeserializeObject<ShipToProductLine>(kvp.Value)
                                                 .Apply(new { ShipFunc = new Func<ShipToProductLine, Task>(x => UnShipTag(x)) });
-                        tmpProdLines.Add(record);
+                        lines.Add(record);
                     }
-                    ProductLines = tmpProdLines;
+                    ProductLines = lines;
                 }
                 else
                 {

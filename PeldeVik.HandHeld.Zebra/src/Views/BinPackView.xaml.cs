@@ -1,8 +1,8 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace PeldeVik.HandHeld.Zebra.Views {
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class BinPackView : global::Xamarin.Forms.ContentPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class BinPackView : ContentPage {
         public BinPackView() {
             InitializeComponent();
         }

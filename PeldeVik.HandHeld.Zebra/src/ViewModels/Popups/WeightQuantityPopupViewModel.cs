@@ -10,7 +10,7 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels.Popups
     {
         private readonly ITranslationService _translationService;
 
-        private SemaphoreSlim _sempahore;
+        private SemaphoreSlim _semaphore;
 
         public WeightQuantityPopupViewModel(ITranslationService translationService)
         {
@@ -79,17 +79,17 @@ namespace PeldeVik.HandHeld.Zebra.ViewModels.Popups
             EnteredWeight = enteredWeight;
             Quantity = quantity;
             IsVisible = true;
-            _sempahore?.Dispose();
-            _sempahore = new SemaphoreSlim(0);
-            await _sempahore.WaitAsync();
+            _semaphore?.Dispose();
+            _semaphore = new SemaphoreSlim(0);
+            await _semaphore.WaitAsync();
         }
 
         private void Reset(bool isSuccess)
         {
             IsVisible = false;
             IsSuccess = isSuccess;
-            _sempahore?.Release();
-            _sempahore = null;
+            _semaphore?.Release();
+            _semaphore = null;
         }
     }
 }
