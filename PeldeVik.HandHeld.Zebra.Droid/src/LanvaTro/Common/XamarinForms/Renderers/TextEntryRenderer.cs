@@ -36,19 +36,16 @@ namespace LanvaTro.Common.XamarinForms.Renderers
                     {
                         Control.SetSelectAllOnFocus(true);
 
-                        e.NewElement.Focused += (s, args) =>
-                        {
-                            Control.PerformContextClick();
-                        };
+                        e.NewElement.Focused += HandleFocus;
                     }
 
                     if(elementFromXamarin.HideUnderline)
                     {
                         // A transparent drawable used as the background removes the default
                         // underline.
-                        var gd = new GradientDrawable();
-                        gd.SetColor((int)global::Android.Graphics.Color.Transparent);
-                        Control.SetBackgroundDrawable(gd);
+                        var background = new GradientDrawable();
+                        background.SetColor((int)global::Android.Graphics.Color.Transparent);
+                        Control.SetBackgroundDrawable(background);
                         Control.SetRawInputType(InputTypes.TextFlagNoSuggestions);
                     }
                 }

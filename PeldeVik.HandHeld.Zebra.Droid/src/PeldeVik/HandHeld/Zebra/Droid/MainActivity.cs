@@ -97,7 +97,7 @@ namespace PeldeVik.HandHeld.Zebra.Droid
 
             foreach (var lib in librariesToCheck)
             {
-                result = IsLibaryLoaded(lib);
+                result = IsLibraryLoaded(lib);
 
                 if (result)
                     break;
@@ -106,7 +106,7 @@ namespace PeldeVik.HandHeld.Zebra.Droid
             return result;
         }
 
-        private bool IsLibaryLoaded(string library)
+        private bool IsLibraryLoaded(string library)
         {
             // Each line of /proc/<pid>/maps describes a mapped region and, for files, its path, so
             // a line naming com.symbol.emdk.jar shows the jar is loaded; the match ignores case.
